@@ -1,0 +1,178 @@
+using Nop.Core.Caching;
+
+namespace MelveVo.Plugin.Misc.CustomForms;
+
+/// <summary>
+/// Represents plugin constants
+/// </summary>
+public static class CustomFormsDefaults
+{
+    /// <summary>
+    /// nopCommerce plugin system name
+    /// </summary>
+    public const string SystemName = "MelveVo.CustomForms";
+
+    /// <summary>
+    /// Prefix for the plugin's localization string resources
+    /// </summary>
+    public const string ResourcePrefix = "MelveVo.Plugin.Misc.CustomForms";
+
+    /// <summary>
+    /// Virtual path of the plugin views folder
+    /// </summary>
+    public const string ViewsPath = "~/Plugins/MelveVo.CustomForms/Views/";
+
+    /// <summary>
+    /// Route name used to render a custom form on its own page
+    /// </summary>
+    public const string FormPageRouteName = "MelveVo.CustomForms.FormPage";
+
+    /// <summary>
+    /// Route name used to submit a custom form rendered by a public widget
+    /// </summary>
+    public const string WidgetSubmitRouteName = "MelveVo.CustomForms.WidgetSubmit";
+
+    /// <summary>
+    /// Route name used by dependent custom form fields to load child values
+    /// </summary>
+    public const string FieldChangeRouteName = "MelveVo.CustomForms.FieldChange";
+
+    /// <summary>
+    /// Route name used by custom form file upload fields
+    /// </summary>
+    public const string UploadFileRouteName = "MelveVo.CustomForms.UploadFile";
+
+    /// <summary>
+    /// Route name of the storefront list of the customer's own form submissions
+    /// </summary>
+    public const string MySubmissionsRouteName = "MelveVo.CustomForms.MySubmissions";
+
+    /// <summary>
+    /// Route name of the storefront form submission details page
+    /// </summary>
+    public const string SubmissionDetailsRouteName = "MelveVo.CustomForms.SubmissionDetails";
+
+    /// <summary>
+    /// Plugin cache key prefix that is not tied to a specific entity id
+    /// </summary>
+    public const string CachePrefix = "MelveVo.CustomForms.";
+
+    /// <summary>
+    /// Gets the cache key for active placement rules
+    /// </summary>
+    public static CacheKey PlacementRulesCacheKey => new($"{CachePrefix}placement.rules");
+
+    /// <summary>
+    /// Gets the cache key for forms available in the admin placement selector
+    /// </summary>
+    public static CacheKey AvailableFormsCacheKey => new($"{CachePrefix}forms.available");
+
+    /// <summary>
+    /// Gets the cache key for all custom form fields
+    /// </summary>
+    public static CacheKey FieldsCacheKey => new($"{CachePrefix}fields");
+
+    /// <summary>
+    /// Gets the cache key for all custom form field values
+    /// </summary>
+    public static CacheKey FieldValuesCacheKey => new($"{CachePrefix}fieldvalues");
+
+    /// <summary>
+    /// Gets the cache key for the themes path
+    /// </summary>
+    public static CacheKey ThemesPathCacheKey => new($"{CachePrefix}themes.path");
+
+    /// <summary>
+    /// Gets the cache key for counting file uploads from one IP address
+    /// </summary>
+    public static CacheKey UploadsPerIpCacheKey => new($"{CachePrefix}uploads.ip");
+
+    /// <summary>
+    /// Item key used to assign a unique page instance number to each rendered custom form
+    /// </summary>
+    public const string InstanceCounterItemKey = $"{CachePrefix}InstanceCounter";
+
+    /// <summary>
+    /// HttpContext item key used to emit shared form assets once per page request
+    /// </summary>
+    public const string AssetsItemKey = $"{CachePrefix}Assets";
+
+    /// <summary>
+    /// HttpContext item key used to emit shared uploader assets once per page request
+    /// </summary>
+    public const string UploadAssetsItemKey = $"{CachePrefix}UploadAssets";
+
+    /// <summary>
+    /// Minutes for which uploads from one IP address are counted
+    /// </summary>
+    public const int UploadsPerIpCacheMinutes = 60;
+
+    /// <summary>
+    /// Maximum length of a prefill text value
+    /// </summary>
+    public const int MaxPrefillTextLength = 400;
+
+    /// <summary>
+    /// Field value used when a file field does not set its maximum file size in kilobytes
+    /// </summary>
+    public const int DefaultMaxFileSizeKBytes = 10240;
+
+    /// <summary>
+    /// Field value used when a text, password or textarea field does not set its maximum length
+    /// </summary>
+    public const int DefaultTextBoxMaxLength = 4000;
+
+    /// <summary>
+    /// Field value used when a multiline input does not set its maximum length
+    /// </summary>
+    public const int DefaultMultilineTextboxMaxLength = 20000;
+
+    /// <summary>
+    /// Default picture size of an image squares field
+    /// </summary>
+    public const int DefaultImageSquaresPictureSize = 120;
+
+    /// <summary>
+    /// Maximum length of the page url recorded on a submission
+    /// </summary>
+    public const int MaxPageUrlLength = 1000;
+
+    /// <summary>
+    /// Maximum number of submissions shown on the customer's own submissions list
+    /// </summary>
+    public const int MySubmissionsMaxCount = 200;
+
+    /// <summary>
+    /// Tab id of the plugin's item in the customer navigation menu
+    /// </summary>
+    public const int CustomerNavigationTabId = 731;
+
+    /// <summary>
+    /// Prefix of the marker stored for a file field upload
+    /// </summary>
+    public const string UploadMarkerPrefix = $"{SystemName}:";
+
+    public static string GetPendingUploadMarker(int fieldId) => UploadMarkerPrefix + $"pending:{fieldId}";
+
+    public static string GetSubmissionUploadMarker(int submissionId) => UploadMarkerPrefix + $"submission:{submissionId}";
+
+    /// <summary>
+    /// Card name of the managed Form Fields card on the form edit page
+    /// </summary>
+    public const string FormFieldsCardName = "customforms-form-fields";
+
+    /// <summary>
+    /// Card name of the managed Form Placements card on the form edit page
+    /// </summary>
+    public const string FormPlacementsCardName = "customforms-form-placements";
+
+    /// <summary>
+    /// Posted field name prefix for form custom field inputs
+    /// </summary>
+    public const string PostedNamePrefix = "customform_";
+
+    /// <summary>
+    /// Virtual path of the rich text editor template used by the form edit page
+    /// </summary>
+    public const string RichEditorTemplatePath = $"{ViewsPath}CustomFormAdmin/EditorTemplates/RichEditor.cshtml";
+}
