@@ -84,4 +84,13 @@ public static class CustomFormNames
     /// Name of the submit button inside the form widget.
     /// </summary>
     public const string SendButton = "send-form";
+
+    public const string Field_Datepicker_Date_Day = "_day";
+    public const string Field_Datepicker_Date_Month = "_month";
+    public const string Field_Datepicker_Date_Year = "_year";
+
+    public static class Xml
+    {
+        public const string TYPE_ATTRIBUTE_NAME = "Type";
+    }
 }

@@ -65,27 +65,27 @@ public static class CustomFormsDefaults
     /// <summary>
     /// Gets the cache key for forms available in the admin placement selector
     /// </summary>
-    public static CacheKey AvailableFormsCacheKey => new($"{CachePrefix}forms.available");
+    public static CacheKey AvailableFormsCacheKey => new($"{CachePrefix}forms.available.{{0}}-{{1}}");
 
     /// <summary>
-    /// Gets the cache key for all custom form fields
+    /// Gets the cache key for the fields of a form
     /// </summary>
-    public static CacheKey FieldsCacheKey => new($"{CachePrefix}fields");
+    public static CacheKey FieldsCacheKey => new($"{CachePrefix}fields.{{0}}");
 
     /// <summary>
-    /// Gets the cache key for all custom form field values
+    /// Gets the cache key for the values of a field
     /// </summary>
-    public static CacheKey FieldValuesCacheKey => new($"{CachePrefix}fieldvalues");
+    public static CacheKey FieldValuesCacheKey => new($"{CachePrefix}fieldvalues.{{0}}");
 
     /// <summary>
     /// Gets the cache key for the themes path
     /// </summary>
-    public static CacheKey ThemesPathCacheKey => new($"{CachePrefix}themes.path");
+    public static CacheKey ThemesPathCacheKey => new($"{CachePrefix}themes.path.{{0}}-{{1}}");
 
     /// <summary>
     /// Gets the cache key for counting file uploads from one IP address
     /// </summary>
-    public static CacheKey UploadsPerIpCacheKey => new($"{CachePrefix}uploads.ip");
+    public static CacheKey UploadsPerIpCacheKey => new($"{CachePrefix}uploads.ip.{{0}}");
 
     /// <summary>
     /// Item key used to assign a unique page instance number to each rendered custom form
@@ -175,4 +175,47 @@ public static class CustomFormsDefaults
     /// Virtual path of the rich text editor template used by the form edit page
     /// </summary>
     public const string RichEditorTemplatePath = $"{ViewsPath}CustomFormAdmin/EditorTemplates/RichEditor.cshtml";
+
+    public const string ConfigurationRouteName = "admin/custom-form/settings";
+
+    public const string ControllerName = "CustomFormSettings";
+
+    public const string LocaleStringResourcesPrefix = ResourcePrefix + ".";
+
+    public const string MessageTemplateSystemNameStoreOwner = MessageTemplateCustom.SystemNameStoreOwner;
+
+    public const string MessageTemplateSystemNameCustomer = MessageTemplateCustom.SystemNameCustomer;
+
+    public const string PermissionSystemName = Infrastructure.CustomFormsPermissionConfigManager.MANAGE_SUBMISSIONS;
+
+    public const string UploadDownloadUrlPrefix = UploadMarkerPrefix;
+
+    public const string DownloadMarkerPrefix = UploadMarkerPrefix;
+
+    /// <summary>
+    /// Name of the host's route that serves an upload by its GUID (route value downloadId)
+    /// </summary>
+    public const string DownloadGuidRouteName = "GetFileUpload";
+
+    public const string MechanismByPrefixForPluginSettingsCacheKeys = CachePrefix;
+
+    public const string PublicStylePrefixCacheKey = $"{CachePrefix}themes.path";
+
+    public const string FormsPrefix = $"{CachePrefix}forms";
+
+    public const string FieldsByFormPrefix = $"{CachePrefix}field";
+
+    public const string WidgetByZonePrefix = $"{CachePrefix}placement";
+
+    public const string ViewsFileExtension = ".cshtml";
+
+    public const string StyleFileExtension = ".css";
+
+    public const string PublicCustomFormViewPath = "Default/PublicInfo/CustomForm";
+
+    public const string PublicCustomFormWidgetViewPath = "Default/PublicInfo/CustomFormWidget";
+
+    public const string MySubmissionsViewPath = "Default/PublicInfo/MySubmissions";
+
+    public const string MySubmissionDetailsViewPath = "Default/PublicInfo/SubmissionDetails";
 }

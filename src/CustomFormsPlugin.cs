@@ -149,7 +149,7 @@ public class CustomFormsPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
         await EngineContext.Current.Resolve<IRepository<LocalizedProperty>>()
             .DeleteAsync(x => x.LocaleKeyGroup == nameof(CustomForm)
                 || x.LocaleKeyGroup == nameof(CustomFormField)
-                || x.LocaleKeyGroup == nameof(CustomFormFieldKvp));
+                || x.LocaleKeyGroup == nameof(CustomFormFieldValue));
 
         await EngineContext.Current.Resolve<IRepository<StoreMapping>>()
             .DeleteAsync(storeMapping => storeMapping.EntityName == nameof(CustomForm));
@@ -179,9 +179,9 @@ public class CustomFormsPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
             await settingService.SaveSettingAsync(widgetSettings);
         }
 
-        await InstallLocaleResources.UnInstallAsync("MelveVo_Plugin_MiscCustomForms.");
+        await InstallLocaleResources.UnInstallAsync(CustomFormsDefaults.LocaleStringResourcesPrefix);
 
-        await _staticCacheManager.RemoveByPrefixAsync("MelveVo_Plugin_MiscCustomForms.");
+        await _staticCacheManager.RemoveByPrefixAsync(CustomFormsDefaults.CachePrefix);
 
         await base.UninstallAsync();
     }

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Routing;
+using Nop.Web.Framework;
 using Nop.Web.Framework.Mvc.Routing;
 using Nop.Web.Infrastructure;
  
@@ -36,6 +37,11 @@ public class RouteProvider : BaseRouteProvider, IRouteProvider
         endpointRouteBuilder.MapControllerRoute("MelveVo.CustomForms.SubmissionDetails",
             $"{prefix}customforms/submission/{{submissionId:min(1)}}",
             new { controller = "CustomForm", action = "SubmissionDetails" });
+ 
+        // Admin menu links.
+        foreach (var (url, controller, action) in new[] { ("admin/custom-form-submission/list", "CustomFormSubmissionAdmin", "List"),
+            ("admin/custom-form/list", "CustomForm", "List"), (CustomFormsDefaults.ConfigurationRouteName, "CustomFormSettings", "Configure") })
+            endpointRouteBuilder.MapControllerRoute($"MelveVo.CustomForms.Admin.{controller}", url, new { area = AreaNames.ADMIN, controller, action });
     }
  
     /// <summary>

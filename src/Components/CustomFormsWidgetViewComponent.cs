@@ -170,8 +170,8 @@ namespace MelveVo.Plugin.Misc.CustomForms.Components
                 pageContext.PageType = CustomFormPageType.Home;
             }
             // Form page detection via RouteData
-            else if (action.Equals("Basic", StringComparison.InvariantCultureIgnoreCase) &&
-                     controller.Equals("CustomFormPublic", StringComparison.InvariantCultureIgnoreCase))
+            else if (action.Equals("CustomFormPage", StringComparison.InvariantCultureIgnoreCase) &&
+                     controller.Equals("CustomForm", StringComparison.InvariantCultureIgnoreCase))
             {
                 pageContext.IsFormPage = true;
                 pageContext.FormPageId = ParseRouteValueAsInt("formId");

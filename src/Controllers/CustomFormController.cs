@@ -168,9 +168,9 @@ namespace MelveVo.Plugin.Misc.CustomForms.Controllers
         }
 
         [HttpsRequirement]
-        public async Task<IActionResult> CustomFormPage(int id = 0)
+        public async Task<IActionResult> CustomFormPage(int formId = 0)
         {
-            var customForm = await GetCustomFormByIdAsync(id);
+            var customForm = await GetCustomFormByIdAsync(formId);
             if (customForm == null)
                 return InvokeHttp404();
 
@@ -212,14 +212,14 @@ namespace MelveVo.Plugin.Misc.CustomForms.Controllers
         [ValidateCaptcha]
         [ValidateHoneypot]
         public async Task<IActionResult> CustomFormPagePost(
-            int id,
+            int formId,
             bool captchaValid,
             IFormCollection form)
         {
             if (!IsSeoRoute())
                 return InvokeHttp404();
 
-            var customForm = await GetCustomFormByIdAsync(id);
+            var customForm = await GetCustomFormByIdAsync(formId);
             if (customForm == null)
                 return InvokeHttp404();
 
@@ -283,7 +283,7 @@ namespace MelveVo.Plugin.Misc.CustomForms.Controllers
             IFormCollection form)
         {
             var errorResult = await _localizationService.GetResourceAsync("MelveVo.CustomForms.SubmissionError");
-            var placementId = GetIntFromForm(form, "zendatraCustomForms.PlacementId");
+            var placementId = GetIntFromForm(form, CustomFormNames.PlacementId);
             var placement = await _customFormService.GetPlacementByIdAsync(placementId);
             if (placement == null)
                 return Json(new { success = false, message = errorResult });
@@ -305,10 +305,10 @@ namespace MelveVo.Plugin.Misc.CustomForms.Controllers
 
             var pageContext = new CustomFormPageContext
             {
-                PageUrl = form["zendatraCustomForms.PageUrl"].ToString(),
-                ProductId = GetIntFromForm(form, "zendatraCustomForms.ProductId"),
-                CategoryId = GetIntFromForm(form, "zendatraCustomForms.CategoryId"),
-                ManufacturerId = GetIntFromForm(form, "zendatraCustomForms.ManufacturerId")
+                PageUrl = form[CustomFormNames.PageUrl].ToString(),
+                ProductId = GetIntFromForm(form, CustomFormNames.ProductId),
+                CategoryId = GetIntFromForm(form, CustomFormNames.CategoryId),
+                ManufacturerId = GetIntFromForm(form, CustomFormNames.ManufacturerId)
             };
 
             pageContext.PageType = pageContext.ProductId > 0

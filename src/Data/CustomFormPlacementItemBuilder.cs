@@ -9,7 +9,7 @@ public class CustomFormPlacementItemBuilder : NopEntityBuilder<CustomFormPlaceme
 {
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
-        table.WithColumn(nameof(CustomFormPlacementItem.EntityId))
+        table.WithColumn(nameof(CustomFormPlacementItem.CustomFormPlacementId))
             .AsInt32()
             .ForeignKey<CustomFormPlacement>(onDelete: System.Data.Rule.Cascade);
     }

@@ -8,13 +8,13 @@ public class CustomFormSubmissionBuilder : NopEntityBuilder<CustomFormSubmission
 {
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
-        table.WithColumn(nameof(CustomFormSubmission.UserAgent)).AsString(200).Nullable()
-            .WithColumn(nameof(CustomFormSubmission.RefererUrl)).AsString(400).Nullable()
-            .WithColumn(nameof(CustomFormSubmission.LanguageCode)).AsString(200).Nullable()
-            .WithColumn(nameof(CustomFormSubmission.TimeZone)).AsString(255).Nullable()
-            .WithColumn(nameof(CustomFormSubmission.IpAddress)).AsString(100).Nullable()
-            .WithColumn(nameof(CustomFormSubmission.CaptchaVerified)).AsString(45).Nullable()
-            .WithColumn(nameof(CustomFormSubmission.Notes)).AsString(100).Nullable()
-            .WithColumn(nameof(CustomFormSubmission.Resolution)).AsString(1000).Nullable();
+        table.WithColumn(nameof(CustomFormSubmission.FormName)).AsString(200).Nullable()
+            .WithColumn(nameof(CustomFormSubmission.FormTitle)).AsString(400).Nullable()
+            .WithColumn(nameof(CustomFormSubmission.CustomerName)).AsString(200).Nullable()
+            .WithColumn(nameof(CustomFormSubmission.CustomerEmail)).AsString(255).Nullable()
+            .WithColumn(nameof(CustomFormSubmission.CustomerPhone)).AsString(100).Nullable()
+            .WithColumn(nameof(CustomFormSubmission.CustomerIp)).AsString(45).Nullable()
+            .WithColumn(nameof(CustomFormSubmission.WidgetZone)).AsString(100).Nullable()
+            .WithColumn(nameof(CustomFormSubmission.PageUrl)).AsString(1000).Nullable();
     }
 }

@@ -67,7 +67,7 @@ public class SchemaMigration : Migration
         {
             Create.Index(CustomFormPlacementItemTypeEntityIndexName)
                 .OnTable(placementItemTableName)
-                .OnColumn("ComponentKind").Ascending()
+                .OnColumn(nameof(CustomFormPlacementItem.EntityTypeId)).Ascending()
                 .OnColumn(nameof(CustomFormPlacementItem.EntityId)).Ascending()
                 .WithOptions().NonClustered();
         }

@@ -84,5 +84,13 @@ namespace MelveVo.Plugin.Misc.CustomForms.Domain
         Email = 2
     }
 
+    public enum CustomFormPhoneFieldType
+    {
+    }
+
+    public enum CustomFormFieldDescriptionPosition
+    {
+    }
+
     #endregion
 }

@@ -13,13 +13,13 @@ namespace MelveVo.Plugin.Misc.CustomForms.Factories
         /// <summary>
         /// Prepare custom form model
         /// </summary>
-        Task<PublicCustomFormModel> PrepareCustomFormModelAsync(PublicCustomFormModel model,
-            CustomForm form,
+        Task<PublicCustomFormModel> PrepareCustomFormModelAsync(PublicCustomFormModel customFormModel,
+            CustomForm customForm,
             bool isWidget,
-            CustomFormPlacementRule placementRule,
+            CustomFormPlacementRule placement,
             CustomFormPageContext pageContext,
-            string overrideFieldsXml = null,
-            IDictionary<string, string> prefillValues = null);
+            string fieldsXml = null,
+            IDictionary<string, string> queryDictionary = null);
 
         /// <summary>
         /// Takes no arguments, so which submissions are listed is decided inside the factory rather

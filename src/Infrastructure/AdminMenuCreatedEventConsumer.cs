@@ -57,7 +57,7 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
             companyNode = new AdminMenuItem
             {
                 Visible = true,
-                SystemName = GlobalDefaults.PluginMenuName,
+                SystemName = GlobalDefaults.PluginGroupingName,
                 Title = GlobalDefaults.PluginMenuName,
                 IconClass = "far fa-dot-circle"
             };

@@ -76,9 +76,9 @@ public class CustomerNavigationEventConsumer : IConsumer<ModelPreparedEvent<Base
 
         navigationModel.CustomerNavigationItems.Add(new CustomerNavigationItemModel
         {
-            RouteName = "ZENDATRA.CustomForm.CustomerSubmission",
+            RouteName = CustomFormsDefaults.MySubmissionsRouteName,
             Title = await _localizationService.GetResourceAsync("Plugins.Melvevo.Misc.CustomForms.Account.Title"),
-            Tab = 731,
+            Tab = CustomFormsDefaults.CustomerNavigationTabId,
             ItemClass = "fal fa-id-card"
         });
     }

@@ -149,7 +149,7 @@ public class RoutingEventConsumer : IConsumer<GenericRoutingEvent>, IConsumer<Ro
     {
         if (eventMessage?.EntityType == typeof(CustomForm))
         {
-            eventMessage.Url = _nopUrlHelper.RouteUrl("Plugin.Misc.CustomForms.CustomForm", eventMessage.Values, eventMessage.Protocol, eventMessage.Host, eventMessage.Fragment);
+            eventMessage.Url = _nopUrlHelper.RouteUrl(CustomFormsDefaults.FormPageRouteName, eventMessage.Values, eventMessage.Protocol, eventMessage.Host, eventMessage.Fragment);
             eventMessage.StopProcessing = true;
         }
 

@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using MelveVo.Plugin.Misc.CustomForms.Domain;
 using MelveVo.Plugin.Misc.CustomForms.Extensions;
-using MelveVo.Plugin.Misc.CustomForms.Models.CustomForms;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Primitives;
 using Nop.Core;

@@ -635,14 +635,14 @@ public class CustomFormService : ICustomFormService
             var document = new XmlDocument();
             document.LoadXml(valuesXml);
 
-            var fileFieldType = ((int)CustomFormFieldType.File).ToString();
+            var fileFieldType = ((int)CustomFormFieldControlType.FileUpload).ToString();
 
-            foreach (XmlNode fieldNode in document.SelectNodes("//e/v"))
+            foreach (XmlNode fieldNode in document.SelectNodes("//CustomFormField"))
             {
-                if (fieldNode.Attributes?["t"]?.InnerText.Trim() != fileFieldType)
+                if (fieldNode.Attributes?[CustomFormNames.Xml.TYPE_ATTRIBUTE_NAME]?.InnerText.Trim() != fileFieldType)
                     continue;
 
-                foreach (XmlNode item in fieldNode.SelectNodes("i"))
+                foreach (XmlNode item in fieldNode.SelectNodes("CustomFormFieldValue"))
                     if (Guid.TryParse(item.InnerText.Trim(), out var guid) && guid != Guid.Empty && !guids.Contains(guid))
                         guids.Add(guid);
             }

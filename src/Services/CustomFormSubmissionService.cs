@@ -241,11 +241,11 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
         foreach (var warning in warnings)
             result.Errors.Add(warning);
 
-        result.CustomerName = getPostedValue(formValues, "cfCustomerName");
-        result.CustomerEmail = getPostedValue(formValues, "cfCustomerEmail");
-        result.CustomerPhone = getPostedValue(formValues, "cfCustomerPhone");
-        result.CountryId = getPostedInteger(formValues, "cfCountryId");
-        result.StateProvinceId = getPostedInteger(formValues, "cfStateProvinceId");
+        result.CustomerName = getPostedValue(formValues, CustomFormNames.Name);
+        result.CustomerEmail = getPostedValue(formValues, CustomFormNames.Email);
+        result.CustomerPhone = getPostedValue(formValues, CustomFormNames.Phone);
+        result.CountryId = getPostedInteger(formValues, CustomFormNames.CountryId);
+        result.StateProvinceId = getPostedInteger(formValues, CustomFormNames.StateProvinceId);
         if (!form.NameEnabled)
         {
             result.CustomerName = string.Empty;
@@ -253,7 +253,7 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
         else if (form.NameRequired && string.IsNullOrWhiteSpace(result.CustomerName))
         {
             var nameErrors = result.Errors;
-            nameErrors.Add(new CustomFormFieldError("cfCustomerName",
+            nameErrors.Add(new CustomFormFieldError(CustomFormNames.Name,
                 await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.NameRequired")));
         }
         
@@ -264,13 +264,13 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
         else if (form.EmailRequired && string.IsNullOrWhiteSpace(result.CustomerEmail))
         {
             var emailErrors = result.Errors;
-            emailErrors.Add(new CustomFormFieldError("cfCustomerEmail",
+            emailErrors.Add(new CustomFormFieldError(CustomFormNames.Email,
                 await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.EmailRequired")));
         }
         else if (!string.IsNullOrWhiteSpace(result.CustomerEmail) && !CommonHelper.IsValidEmail(result.CustomerEmail))
         {
             var emailErrors = result.Errors;
-            emailErrors.Add(new CustomFormFieldError("cfCustomerEmail",
+            emailErrors.Add(new CustomFormFieldError(CustomFormNames.Email,
                 await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.EmailInvalid")));
         }
         
@@ -281,7 +281,7 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
         else if (form.PhoneRequired && string.IsNullOrWhiteSpace(result.CustomerPhone))
         {
             var phoneErrors = result.Errors;
-            phoneErrors.Add(new CustomFormFieldError("cfCustomerPhone",
+            phoneErrors.Add(new CustomFormFieldError(CustomFormNames.Phone,
                 await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.PhoneRequired")));
         }
 
@@ -293,7 +293,7 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
         else if (form.CountryRequired && result.CountryId == 0)
         {
             var countryErrors = result.Errors;
-            countryErrors.Add(new CustomFormFieldError("cfCountryId",
+            countryErrors.Add(new CustomFormFieldError(CustomFormNames.CountryId,
                 await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.CountryRequired")));
         }
 
@@ -305,7 +305,7 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
             result.CountryId > 0 && (await _stateProvinceService.GetStateProvincesByCountryIdAsync(result.CountryId)).Any())
         {
             var stateProvinceErrors = result.Errors;
-            stateProvinceErrors.Add(new CustomFormFieldError("cfStateProvinceId",
+            stateProvinceErrors.Add(new CustomFormFieldError(CustomFormNames.StateProvinceId,
                 await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.StateProvinceRequired")));
         }
 
@@ -504,25 +504,25 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
             if (product != null)
                 await _messageTokenProvider.AddProductTokensAsync(tokens, product, languageId);
 
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.Id", submission.Id));
-            tokens.Add(new Token("ZENDATRACustomForms.Form.Title", formTitle));
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.Referrer", referrer));
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.Details", submission.DetailsHtml, true));
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.PageContext", pageDetails.ToString(), true));
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.PageUrl", submission.PageUrl ?? string.Empty));
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.ProductId", product?.Id.ToString() ?? string.Empty));
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.ProductName", productName ?? string.Empty));
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.ProductSku", product?.Sku ?? string.Empty));
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.ProductUrl", productUrl ?? string.Empty));
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.CategoryName", categoryName ?? string.Empty));
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.ManufacturerName", manufacturerName ?? string.Empty));
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.CustomerName", submission.CustomerName ?? string.Empty));
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.CustomerEmail", submission.CustomerEmail ?? string.Empty));
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.CustomerPhone", submission.CustomerPhone ?? string.Empty));
+            tokens.Add(new Token(MessageTemplateCustom.TokenSubmissionId, submission.Id));
+            tokens.Add(new Token(MessageTemplateCustom.TokenFormName, formTitle));
+            tokens.Add(new Token(MessageTemplateCustom.TokenSubject, referrer));
+            tokens.Add(new Token(MessageTemplateCustom.TokenDetails, submission.DetailsHtml, true));
+            tokens.Add(new Token(MessageTemplateCustom.TokenSource, pageDetails.ToString(), true));
+            tokens.Add(new Token(MessageTemplateCustom.TokenPageUrl, submission.PageUrl ?? string.Empty));
+            tokens.Add(new Token(MessageTemplateCustom.TokenSourceProductId, product?.Id.ToString() ?? string.Empty));
+            tokens.Add(new Token(MessageTemplateCustom.TokenSourceProductName, productName ?? string.Empty));
+            tokens.Add(new Token(MessageTemplateCustom.TokenSourceProductSku, product?.Sku ?? string.Empty));
+            tokens.Add(new Token(MessageTemplateCustom.TokenSourceProductUrl, productUrl ?? string.Empty));
+            tokens.Add(new Token(MessageTemplateCustom.TokenSourceCategoryName, categoryName ?? string.Empty));
+            tokens.Add(new Token(MessageTemplateCustom.TokenSourceManufacturerName, manufacturerName ?? string.Empty));
+            tokens.Add(new Token(MessageTemplateCustom.TokenCustomerName, submission.CustomerName ?? string.Empty));
+            tokens.Add(new Token(MessageTemplateCustom.TokenCustomerEmail, submission.CustomerEmail ?? string.Empty));
+            tokens.Add(new Token(MessageTemplateCustom.TokenCustomerPhone, submission.CustomerPhone ?? string.Empty));
             var thankYouMessages = tokens;
             var thankYouMessage = await _localizationService.GetLocalizedAsync(form, x => x.ThankYouMessage, languageId);
-            thankYouMessages.Add(new Token("ZENDATRACustomForms.Form.ThankYouMessage", thankYouMessage ?? string.Empty, true));
-            tokens.Add(new Token("ZENDATRACustomForms.Submission.AdminLink", $"{getStoreLocation(store)}Admin/CustomFormsSubmission/Details/{submission.Id}"));
+            thankYouMessages.Add(new Token(MessageTemplateCustom.TokenThankYouMessage, thankYouMessage ?? string.Empty, true));
+            tokens.Add(new Token(MessageTemplateCustom.TokenAdminUrl, $"{getStoreLocation(store)}Admin/CustomFormSubmissionAdmin/Edit/{submission.Id}"));
 
             if (form.NotifyStoreOwner)
             {
@@ -530,13 +530,13 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
                     ? submission.CustomerEmail
                     : null;
 
-                await queueNotificationAsync("ZENDATRACustomForms.Form.StoreOwnerNotification", store.Id, emailAccount, languageId, tokens,
+                await queueNotificationAsync(MessageTemplateCustom.SystemNameStoreOwner, store.Id, emailAccount, languageId, tokens,
                     emailAccount.Email, emailAccount.DisplayName, storeOwnerRecipientEmail, storeOwnerRecipientEmail == null ? null : submission.CustomerName);
             }
 
             if (form.NotifyCustomer && isCustomerRegistered && !string.IsNullOrWhiteSpace(customer.Email) && CommonHelper.IsValidEmail(customer.Email))
             {
-                await queueNotificationAsync("ZENDATRACustomForms.Form.CustomerNotification", store.Id, emailAccount, languageId, tokens, customer.Email,
+                await queueNotificationAsync(MessageTemplateCustom.SystemNameCustomer, store.Id, emailAccount, languageId, tokens, customer.Email,
                     string.IsNullOrWhiteSpace(submission.CustomerName) ? customer.Email : submission.CustomerName, null, null);
             }
         }
@@ -548,7 +548,7 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
         await ActivityLogTypeCustom.InstallAsync(_customerActivityService, _activityLogTypeRepository);
 
         var activityMessage = await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.ActivityLog.NewSubmission");
-        await _customerActivityService.InsertActivityAsync("ZENDATRACustomForms.Submission", string.Format(activityMessage, formTitle, submission.Id), submission);
+        await _customerActivityService.InsertActivityAsync(ActivityLogTypeCustom.Submit, string.Format(activityMessage, formTitle, submission.Id), submission);
         result.Success = true;
         result.Submission = submission;
         result.ThankYouMessage = await _localizationService.GetLocalizedAsync(form, x => x.ThankYouMessage);

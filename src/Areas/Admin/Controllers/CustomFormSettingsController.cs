@@ -232,7 +232,7 @@ public class CustomFormSettingsController : BaseAdminController
 
             return RedirectToAction(
                 nameof(CustomFormController.List),
-                CustomFormsDefaults.ControllerName,
+                "CustomForm",
                 new { area = AreaNames.ADMIN });
         }
 
@@ -309,7 +309,7 @@ public class CustomFormSettingsController : BaseAdminController
 
         return RedirectToAction(
             nameof(CustomFormController.List),
-            CustomFormsDefaults.ControllerName,
+            "CustomForm",
             new { area = AreaNames.ADMIN });
     }
 

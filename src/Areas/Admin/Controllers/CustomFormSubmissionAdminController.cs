@@ -62,7 +62,7 @@ public class CustomFormSubmissionAdminController : BaseAdminController
     /// <param name="viewName">Name of view</param>
     /// <returns>Path to the plugin's razor view</returns>
     private static string ViewsPath(string viewName)
-        => $"{MelveVoPlugin.SystemName}/Areas/Admin/Views/{viewName}";
+        => $"~/Plugins/{CustomFormsDefaults.SystemName}/Areas/Admin/Views/{viewName}";
 
     /// <summary>
     /// Shows the licence message, if there is one
@@ -160,7 +160,7 @@ public class CustomFormSubmissionAdminController : BaseAdminController
 
         await _customFormService.UpdateSubmissionAsync(submission);
 
-        await LogActivityAsync(CustomActivityLogTypesDefaults.SystemKeywordCFSEdited,
+        await LogActivityAsync(ActivityLogTypeCustom.EditSubmission,
             string.Format(await _localizationService.GetResourceAsync("MelveVo.Plugin.Misc.CustomForms.Admin.CFS.ActivityLog.Edited"), submission.Id),
             submission);
 
@@ -180,7 +180,7 @@ public class CustomFormSubmissionAdminController : BaseAdminController
 
         await _customFormService.DeleteSubmissionAsync(submission);
 
-        await LogActivityAsync(CustomActivityLogTypesDefaults.SystemKeywordCFSDeleted,
+        await LogActivityAsync(ActivityLogTypeCustom.DeleteSubmission,
             string.Format(await _localizationService.GetResourceAsync("MelveVo.Plugin.Misc.CustomForms.Admin.CFS.ActivityLog.Deleted"), submission.Id),
             submission);
 

@@ -127,8 +127,8 @@ public class CustomFormAdminModelFactory : ICustomFormAdminModelFactory
         model.AvailableWidgetZones.Add(new SelectListItem
         {
             Text = await _localizationService.GetResourceAsync("CustomForms.Placements.Fields.WidgetZone.Custom"),
-            Value = NopCustomFormDefaults.CustomWidgetZoneSelectValue,
-            Selected = model.WidgetZone == NopCustomFormDefaults.CustomWidgetZoneSelectValue
+            Value = CustomFormPlacementModel.CustomZoneValue,
+            Selected = model.WidgetZone == CustomFormPlacementModel.CustomZoneValue
         });
     }
 
@@ -285,14 +285,14 @@ public class CustomFormAdminModelFactory : ICustomFormAdminModelFactory
         }
 
         //message template for store owner notification
-        model.MessageTemplateStoreOwnerId = (await MessageTemplateCustom.GetOrCreateAsync(_messageTemplateService, NopCustomFormDefaults.Template.FormSubmitStoreOwner, 0, _emailAccountSettings.DefaultEmailAccountId)).Id;
+        model.MessageTemplateStoreOwnerId = (await MessageTemplateCustom.GetOrCreateAsync(_messageTemplateService, MessageTemplateCustom.SystemNameStoreOwner, 0, _emailAccountSettings.DefaultEmailAccountId)).Id;
 
         //message template for customer notification
-        model.MessageTemplateCustomerId = (await MessageTemplateCustom.GetOrCreateAsync(_messageTemplateService, NopCustomFormDefaults.Template.FormSubmitCustomer, 0, _emailAccountSettings.DefaultEmailAccountId)).Id;
+        model.MessageTemplateCustomerId = (await MessageTemplateCustom.GetOrCreateAsync(_messageTemplateService, MessageTemplateCustom.SystemNameCustomer, 0, _emailAccountSettings.DefaultEmailAccountId)).Id;
 
         //prepare model customer roles
         if (form != null && !excludeProperties)
-            await _aclSupportedModelFactory.PrepareModelCustomerRolesAsync(model, "CustomForms.Forms.Fields.Permissions");
+            await _aclSupportedModelFactory.PrepareModelCustomerRolesAsync(model, form, false);
         else
             await _aclSupportedModelFactory.PrepareModelCustomerRolesAsync(model);
 
@@ -531,7 +531,7 @@ public class CustomFormAdminModelFactory : ICustomFormAdminModelFactory
                 if (!CustomFormWidgetZones.IsListedZone(placement.WidgetZone))
                 {
                     model.CustomWidgetZone = placement.WidgetZone;
-                    model.WidgetZone = NopCustomFormDefaults.CustomWidgetZoneSelectValue;
+                    model.WidgetZone = CustomFormPlacementModel.CustomZoneValue;
                 }
             }
 

@@ -98,10 +98,10 @@ public class CustomFormSubmissionAdminModelFactory(
 
         var submissions = await customFormService.SearchSubmissionsAsync(
             storeId: searchModel.SearchStoreId,
-            customFormId: searchModel.SearchFormId,
+            formId: searchModel.SearchFormId,
             statusIds: statusIds,
-            startTimeUtc: startDateUtc,
-            endTimeUtc: endDateUtc,
+            createdFromUtc: startDateUtc,
+            createdToUtc: endDateUtc,
             customerEmail: searchModel.SearchCustomerEmail,
             pageIndex: searchModel.Page - 1,
             pageSize: searchModel.PageSize);

@@ -9,7 +9,7 @@ namespace MelveVo.Plugin.Misc.CustomForms.Areas.Admin.Models;
 /// <summary>
 /// Custom form field model
 /// </summary>
-public record CustomFormFieldModel : BaseNopEntityModel, ILocalizedModel<CustomFormFieldLocalizedModel>
+public partial record CustomFormFieldModel : BaseNopEntityModel, ILocalizedModel<CustomFormFieldLocalizedModel>
 {
     #region Ctor
 
@@ -24,18 +24,11 @@ public record CustomFormFieldModel : BaseNopEntityModel, ILocalizedModel<CustomF
 
     #region Properties
 
-    public int CustomFormId { get; set; }
     public string FormName { get; set; }
-    [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.CustomForms.Field.Fields.Name")]
-    public string Name { get; set; }
-    [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.CustomForms.Field.Fields.IsRequired")]
-    public bool IsRequired { get; set; }
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.CustomForms.Field.Fields.ControlType")]
     public int ControlTypeId { get; set; }
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.CustomForms.Field.Fields.ControlType")]
     public string ControlTypeName { get; set; }
-    [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.CustomForms.Field.Fields.DisplayOrder")]
-    public int DisplayOrder { get; set; }
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.CustomForms.Field.Fields.ValidationMinLength")]
     [UIHint("Int32Nullable")]
     public int? ValidationMinLength { get; set; }
@@ -49,8 +42,6 @@ public record CustomFormFieldModel : BaseNopEntityModel, ILocalizedModel<CustomF
     public int? ValidationFileMaximumSize { get; set; }
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.CustomForms.Field.Fields.DefaultValue")]
     public string DefaultValue { get; set; }
-    [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.CustomForms.Field.Fields.Placeholder")]
-    public string Placeholder { get; set; }
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.CustomForms.Field.Fields.HintText")]
     public string HintText { get; set; }
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.CustomForms.Field.Fields.ValidationType")]

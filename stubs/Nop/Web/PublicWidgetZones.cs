@@ -1,0 +1,61 @@
+// Stand-in for the host's storefront widget zone names.
+namespace Nop.Web.Framework.Infrastructure;
+
+public static class PublicWidgetZones
+{
+    public const string BlogPostPageBottom = "blog_post_page_bottom";
+    public const string BodyEndHtmlTagBefore = "body_end_html_tag_before";
+    public const string BodyStartHtmlTagAfter = "body_start_html_tag_after";
+    public const string CategoryDetailsAfterBreadcrumb = "category_details_after_breadcrumb";
+    public const string CategoryDetailsAfterFeaturedProducts = "category_details_after_featured_products";
+    public const string CategoryDetailsBeforeFeaturedProducts = "category_details_before_featured_products";
+    public const string CategoryDetailsBeforeFilters = "category_details_before_filters";
+    public const string CategoryDetailsBeforeProductList = "category_details_before_product_list";
+    public const string CategoryDetailsBeforeSubcategories = "category_details_before_subcategories";
+    public const string CategoryDetailsBottom = "category_details_bottom";
+    public const string CategoryDetailsTop = "category_details_top";
+    public const string CheckoutCompletedBottom = "checkout_completed_bottom";
+    public const string CheckoutCompletedTop = "checkout_completed_top";
+    public const string ContactUsBottom = "contact_us_bottom";
+    public const string ContactUsTop = "contact_us_top";
+    public const string ContentAfter = "content_after";
+    public const string ContentBefore = "content_before";
+    public const string CustomerTopicDetailsBottom = "customer_topic_details_bottom";
+    public const string CustomerTopicDetailsTop = "customer_topic_details_top";
+    public const string Footer = "footer";
+    public const string HeadHtmlTag = "head_html_tag";
+    public const string HeaderAfter = "header_after";
+    public const string HomepageBeforeBestSellers = "homepage_before_best_sellers";
+    public const string HomepageBeforeCategories = "homepage_before_categories";
+    public const string HomepageBeforeProducts = "homepage_before_products";
+    public const string HomepageBottom = "homepage_bottom";
+    public const string HomepageTop = "homepage_top";
+    public const string LeftSideColumnAfter = "left_side_column_after";
+    public const string LeftSideColumnAfterCategoryNavigation = "left_side_column_after_category_navigation";
+    public const string LeftSideColumnBefore = "left_side_column_before";
+    public const string MainColumnAfter = "main_column_after";
+    public const string MainColumnBefore = "main_column_before";
+    public const string ManufacturerDetailsAfterFeaturedProducts = "manufacturer_details_after_featured_products";
+    public const string ManufacturerDetailsBeforeFeaturedProducts = "manufacturer_details_before_featured_products";
+    public const string ManufacturerDetailsBeforeFilters = "manufacturer_details_before_filters";
+    public const string ManufacturerDetailsBeforeProductList = "manufacturer_details_before_product_list";
+    public const string ManufacturerDetailsBottom = "manufacturer_details_bottom";
+    public const string ManufacturerDetailsTop = "manufacturer_details_top";
+    public const string OrderDetailsPageBottom = "order_details_page_bottom";
+    public const string OrderSummaryContentAfter = "order_summary_content_after";
+    public const string OrderSummaryContentBefore = "order_summary_content_before";
+    public const string ProductDetailsAfterBreadcrumb = "product_details_after_breadcrumb";
+    public const string ProductDetailsBeforeCollateral = "product_details_before_collateral";
+    public const string ProductDetailsBottom = "product_details_bottom";
+    public const string ProductDetailsEssentialBottom = "product_details_essential_bottom";
+    public const string ProductDetailsEssentialTop = "product_details_essential_top";
+    public const string ProductDetailsOverviewBottom = "product_details_overview_bottom";
+    public const string ProductDetailsOverviewTop = "product_details_overview_top";
+    public const string ProductDetailsTop = "product_details_top";
+    public const string ProductSearchPageAfterResults = "product_search_page_after_results";
+    public const string ProductSearchPageBeforeResults = "product_search_page_before_results";
+    public const string ProductsByTagBottom = "products_by_tag_bottom";
+    public const string ProductsByTagTop = "products_by_tag_top";
+    public const string VendorDetailsBottom = "vendor_details_bottom";
+    public const string VendorDetailsTop = "vendor_details_top";
+}
