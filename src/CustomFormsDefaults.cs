@@ -65,27 +65,27 @@ public static class CustomFormsDefaults
     /// <summary>
     /// Gets the cache key for forms available in the admin placement selector
     /// </summary>
-    public static CacheKey AvailableFormsCacheKey => new($"{CachePrefix}forms.available.{{0}}-{{1}}");
+    public static CacheKey AvailableFormsCacheKey => new($"{CachePrefix}forms.available");
 
     /// <summary>
-    /// Gets the cache key for the fields of a form
+    /// Gets the cache key for all custom form fields
     /// </summary>
-    public static CacheKey FieldsCacheKey => new($"{CachePrefix}fields.{{0}}");
+    public static CacheKey FieldsCacheKey => new($"{CachePrefix}fields");
 
     /// <summary>
-    /// Gets the cache key for the values of a field
+    /// Gets the cache key for all custom form field values
     /// </summary>
-    public static CacheKey FieldValuesCacheKey => new($"{CachePrefix}fieldvalues.{{0}}");
+    public static CacheKey FieldValuesCacheKey => new($"{CachePrefix}fieldvalues");
 
     /// <summary>
     /// Gets the cache key for the themes path
     /// </summary>
-    public static CacheKey ThemesPathCacheKey => new($"{CachePrefix}themes.path.{{0}}-{{1}}");
+    public static CacheKey ThemesPathCacheKey => new($"{CachePrefix}themes.path");
 
     /// <summary>
     /// Gets the cache key for counting file uploads from one IP address
     /// </summary>
-    public static CacheKey UploadsPerIpCacheKey => new($"{CachePrefix}uploads.ip.{{0}}");
+    public static CacheKey UploadsPerIpCacheKey => new($"{CachePrefix}uploads.ip");
 
     /// <summary>
     /// Item key used to assign a unique page instance number to each rendered custom form

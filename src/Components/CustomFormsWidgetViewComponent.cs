@@ -265,7 +265,7 @@ namespace MelveVo.Plugin.Misc.CustomForms.Components
 
             await LogDebugAsync($"CustomFormsWidget: Invoked for widgetZone={widgetZone}, pageType={pageContext.PageType}, forms={string.Join(",", model.Forms.Select(formModel => formModel.Id))}");
 
-            // Resolve view path based on active nopCommerce theme
+            // Resolve view path based on the active theme
             var viewPath = await ResolveViewPathHelper.GetThemesPathAsync("Default/PublicInfo/WidgetZone");
             return await base.ViewAsync(viewPath, model);
         }
