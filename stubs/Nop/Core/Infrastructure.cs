@@ -20,7 +20,7 @@ public class EngineContext
     public T Resolve<T>() where T : class => (T)Resolve(typeof(T));
 
     public object Resolve(Type type) =>
-        (ServiceProvider.GetService<IHttpContextAccessor>()?.HttpContext?.RequestServices ?? ServiceProvider).GetService(type);
+        (new HttpContextAccessor().HttpContext?.RequestServices ?? ServiceProvider).GetService(type);
 }
 
 public interface INopStartup
