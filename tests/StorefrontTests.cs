@@ -154,7 +154,7 @@ public class StorefrontTests(Host host) : IClassFixture<Host>
     }
 
     /// <summary>Runs a test on a host of its own, then points the engine (one per process) back at the class host.</summary>
-    public static async Task OnOwnHostAsync(Host main, Host own, Func<Host, Task> test)
+    internal static async Task OnOwnHostAsync(Host main, Host own, Func<Host, Task> test)
     {
         using (own)
             await test(own);
