@@ -13,12 +13,17 @@ public class SettingsTests(Host host) : IClassFixture<Host>
         Host.SubmitAsync(admin, Page, Actions + action, fields);
 
     [Fact]
-    public async Task SaveStoresNegativeLimitsAsZeroAndNoPictureSizeAsDefault()
+    public async Task SaveStoresNegativeLimitsAsZeroAndNoPictureSizeAsDefaultAndRefusesWhatIsNotANumber()
     {
-        await PostAsync(await host.SignInAsync(), "Configure", ("Enabled", "true"), ("HoneypotEnabled", "false"),
+        var admin = await host.SignInAsync();
+        await PostAsync(admin, "Configure", ("Enabled", "true"), ("HoneypotEnabled", "false"),
             ("ImageSquaresPictureSize", "0"), ("MaxSubmissionsPerIpPerHour", "-3"), ("MaxUploadsPerIpPerHour", "-1"));
-        Assert.Equal((false, 120, 0, 0), host.Use<CustomFormsSettings, (bool, int, int, int)>(s =>
-            (s.HoneypotEnabled, s.ImageSquaresPictureSize, s.MaxSubmissionsPerIpPerHour, s.MaxUploadsPerIpPerHour)));
+        (bool, int, int, int) Saved() => host.Use<CustomFormsSettings, (bool, int, int, int)>(s =>
+            (s.HoneypotEnabled, s.ImageSquaresPictureSize, s.MaxSubmissionsPerIpPerHour, s.MaxUploadsPerIpPerHour));
+        Assert.Equal((false, 120, 0, 0), Saved());
+        var refused = await (await PostAsync(admin, "Configure", ("Enabled", "true"), ("ImageSquaresPictureSize", "abc"), ("MaxSubmissionsPerIpPerHour", "5"))).Content.ReadAsStringAsync();
+        Assert.Contains("<li>The value &#x27;abc&#x27; is not valid for Image squares picture size.</li>", refused);
+        Assert.Equal((false, 120, 0, 0), Saved());
     }
 
     [Fact]
