@@ -6,7 +6,6 @@ namespace MelveVo.Plugin.Misc.CustomForms;
 
 public enum LicenseStatus
 {
-    Unconfirmed,
     Registered,
     Expired,
     TrialExpired
@@ -41,8 +40,8 @@ public class TestDataPlugin(ISettingService settingService, IStoreContext storeC
         if (await RegisterAsync())
             return LicenseStatus.Registered;
 
-        //only the licence server tells a trial period and its end; until it confirms one, the copy stays unconfirmed
-        return LicenseStatus.Unconfirmed;
+        //only the licence server confirms a trial period; without its confirmation no trial runs
+        return LicenseStatus.TrialExpired;
     }
 
     public async Task<string> GetMessageAboutLicenceAsync()

@@ -10,11 +10,6 @@ public class AccountTests(Host host) : IClassFixture<Host>
 {
     const string History = "/customforms/history";
 
-    /// <summary>Creates a form through the admin with this slug (and name); returns its id.</summary>
-    static async Task<int> FormAsync(HttpClient admin, string slug, params (string, string)[] more) =>
-        int.Parse((await Host.SubmitAsync(admin, "/Admin/CustomForm/Create", null, [("Name", slug), ("PageTitle", slug + " title"), ("SendButtonCaption", "Send"),
-            ("SeName", slug), .. more, ("save-continue", "")])).Headers.Location.OriginalString.Split('/')[^1]);
-
     /// <summary>Sends the form on its page; returns the new submission's number.</summary>
     static async Task<string> SendAsync(HttpClient browser, string slug, params (string, string)[] fields) =>
         Regex.Match(await (await Host.SubmitAsync(browser, "/" + slug, null, [.. fields, ("send-form", "1")])).Content.ReadAsStringAsync(), "data-submission=\"(\\d+)\"").Groups[1].Value;
@@ -24,7 +19,7 @@ public class AccountTests(Host host) : IClassFixture<Host>
     {
         var steve = await host.SignInAsync("steve@example.com");
         Assert.DoesNotContain(History, await steve.GetStringAsync("/customer/info"));
-        await FormAsync(await host.SignInAsync(), "acc-form", ("Published", "true"));
+        await Host.CreateFormAsync(await host.SignInAsync(), "acc-form", ("Published", "true"));
         var sent = new[] { await SendAsync(steve, "acc-form"), await SendAsync(steve, "acc-form") };
         Assert.Contains($"href=\"{History}\"", await steve.GetStringAsync("/customer/info"));
 
@@ -45,11 +40,11 @@ public class AccountTests(Host host) : IClassFixture<Host>
     {
         var admin = await host.SignInAsync();
         (string, string) on = ("Published", "true"), map = ("IncludeInSitemap", "true");
-        await FormAsync(admin, "sm-in", on, map);
-        await FormAsync(admin, "sm-nomap", on);
-        await FormAsync(admin, "sm-hidden", map);
-        await FormAsync(admin, "sm-future", on, map, ("StartDateUtc", "2099-01-01"));
-        await FormAsync(admin, "sm-ended", on, map, ("EndDateUtc", "2001-01-01"));
+        await Host.CreateFormAsync(admin, "sm-in", on, map);
+        await Host.CreateFormAsync(admin, "sm-nomap", on);
+        await Host.CreateFormAsync(admin, "sm-hidden", map);
+        await Host.CreateFormAsync(admin, "sm-future", on, map, ("StartDateUtc", "2099-01-01"));
+        await Host.CreateFormAsync(admin, "sm-ended", on, map, ("EndDateUtc", "2001-01-01"));
         foreach (var page in new[] { await host.Browser().GetStringAsync("/sitemap"), await host.Browser().GetStringAsync("/sitemap.xml") })
         {
             Assert.Matches("/sm-in[\"<]", page);
@@ -61,7 +56,7 @@ public class AccountTests(Host host) : IClassFixture<Host>
     public async Task DeletingCustomerForGoodDeletesTheirSubmissionsAndUploads()
     {
         var admin = await host.SignInAsync();
-        var form = await FormAsync(admin, "del-form", ("Published", "true"));
+        var form = await Host.CreateFormAsync(admin, "del-form", ("Published", "true"));
         var field = (await Host.SubmitAsync(admin, $"/Admin/CustomForm/FieldCreate?formId={form}", null, ("CustomFormId", $"{form}"), ("Name", "File"),
             ("ControlTypeId", "30"), ("save-continue", ""))).Headers.Location.OriginalString.Split('/')[^1];
         var sent = new List<(int Customer, string File)>();

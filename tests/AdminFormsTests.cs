@@ -25,16 +25,6 @@ public class AdminFormsTests(Host host) : IClassFixture<Host>
         JsonDocument.Parse(await (await Host.SubmitAsync(admin, A + page, A + action, search)).Content.ReadAsStringAsync())
             .RootElement.GetProperty("data").EnumerateArray().Select(e => e.GetProperty("id").GetInt32()).ToArray();
 
-    static async Task LoggedAsync(HttpClient admin, string keyword, string entity) =>
-        Assert.Matches($@"{keyword}</td>\s*<td>\d+</td>\s*<td>{entity}</td>", await admin.GetStringAsync("/Admin/ActivityLog/List"));
-
-    async Task<(HttpClient, int)> FormAsync(string slug)
-    {
-        var admin = await host.SignInAsync();
-        return (admin, await PostAsync(admin, "Create", null, ("Name", slug), ("PageTitle", slug), ("SendButtonCaption", "Send"), ("SeName", slug),
-            ("Published", "true"), ("save-continue", "")));
-    }
-
     static Task<int> FieldAsync(HttpClient admin, int form, string name, CustomFormFieldControlType type) =>
         PostAsync(admin, $"FieldCreate?formId={form}", null, ("CustomFormId", $"{form}"), ("Name", name), ("ControlTypeId", $"{(int)type}"), ("save-continue", ""));
 
@@ -60,13 +50,14 @@ public class AdminFormsTests(Host host) : IClassFixture<Host>
         Assert.Contains("Demande de devis", await host.Browser().GetStringAsync("/quote-request"));
         var form = await host.UseAsync<ICustomFormService, CustomForm>(s => s.GetFormByIdAsync(id));
         Assert.Equal(new[] { 1 }, await host.UseAsync<IStoreMappingService, int[]>(s => s.GetStoresIdsWithAccessAsync(form)));
-        await LoggedAsync(admin, ActivityLogTypeCustom.AddForm, $"CustomForm {id}");
+        await Host.LoggedAsync(admin, ActivityLogTypeCustom.AddForm, $"CustomForm {id}");
     }
 
     [Fact]
-    public async Task FieldWithValuesAndConditionDrivesTheStorefrontForm()
+    public async Task FieldWithValuesAndConditionIsStored()
     {
-        var (admin, form) = await FormAsync("cond-form");
+        var admin = await host.SignInAsync();
+        var form = await Host.CreateFormAsync(admin, "cond-form");
         var topic = await FieldAsync(admin, form, "Topic", CustomFormFieldControlType.DropdownList);
         var values = await ValuesAsync(admin, topic, "Sales", "Support", "Other");
         Assert.Equal(3, values.Length);
@@ -74,20 +65,18 @@ public class AdminFormsTests(Host host) : IClassFixture<Host>
         await PostAsync(admin, $"FieldEdit/{details}", "FieldEdit", ("Id", $"{details}"), ("CustomFormId", $"{form}"), ("Name", "Details"), ("ControlTypeId", "4"),
             ("ConditionModel.EnableCondition", "true"), ("ConditionModel.SelectedFieldId", $"{topic}"), ("ConditionModel.ConditionFields[0].Id", $"{topic}"),
             ("ConditionModel.ConditionFields[0].SelectedValueId", $"{values[1]}"), ("save", ""));
-
-        async Task<string> Change(int value) => await (await host.Browser().PostAsync("/customforms/fieldchange",
-            Host.Fields(("formId", $"{form}"), ("customform_field_" + topic, $"{value}")))).Content.ReadAsStringAsync();
-        Assert.Contains($"\"enabledfieldids\":[{details}]", await Change(values[1]));
-        Assert.Contains($"\"disabledfieldids\":[{details}]", await Change(values[0]));
+        var condition = (await host.UseAsync<ICustomFormService, CustomFormField>(s => s.GetFieldByIdAsync(details))).ConditionAttributeXml;
+        Assert.Matches($"ID=\"{topic}\".*<Value>{values[1]}</Value>", condition);
         Assert.Equal(new[] { topic, details }, await GridAsync(admin, $"Edit/{form}", "FieldList", ("CustomFormId", $"{form}")));
-        await LoggedAsync(admin, ActivityLogTypeCustom.AddFieldValue, $"CustomFormFieldValue {values[2]}");
-        await LoggedAsync(admin, ActivityLogTypeCustom.EditField, $"CustomFormField {details}");
+        await Host.LoggedAsync(admin, ActivityLogTypeCustom.AddFieldValue, $"CustomFormFieldValue {values[2]}");
+        await Host.LoggedAsync(admin, ActivityLogTypeCustom.EditField, $"CustomFormField {details}");
     }
 
     [Fact]
-    public async Task PlacementWithItemsShowsTheFormOnItsCategoryPage()
+    public async Task PlacementWithItemsIsStoredAndListedOnTheForm()
     {
-        var (admin, form) = await FormAsync("placed-form");
+        var admin = await host.SignInAsync();
+        var form = await Host.CreateFormAsync(admin, "placed-form");
         var placement = await PostAsync(admin, $"PlacementCreate?formId={form}", null, ("CustomFormId", $"{form}"), ("WidgetZone", "category_details_top"),
             ("Published", "true"), ("ApplyToCategoryPages", "true"), ("save-continue", ""));
         foreach (var (type, entity) in new[] { (CustomFormPlacementItemType.Category, 1), (CustomFormPlacementItemType.Product, 1) }) // seed: category 1 is /computers
@@ -96,16 +85,14 @@ public class AdminFormsTests(Host host) : IClassFixture<Host>
         Assert.Equal(2, (await host.UseAsync<ICustomFormService, IList<CustomFormPlacementItem>>(s => s.GetPlacementItemsAsync(placement))).Count);
         Assert.Equal(new[] { placement }, await GridAsync(admin, $"Edit/{form}", "PlacementList", ("CustomFormId", $"{form}")));
         Assert.Contains("In widget zones: category_details_top", await admin.GetStringAsync($"{A}Edit/{form}"));
-        var formInput = $"name=\"customform_formid\" value=\"{form}\"";
-        Assert.Contains(formInput, await host.Browser().GetStringAsync("/computers"));
-        Assert.DoesNotContain(formInput, await host.Browser().GetStringAsync("/apparel"));
-        await LoggedAsync(admin, ActivityLogTypeCustom.AddPlacement, $"CustomFormPlacement {placement}");
+        await Host.LoggedAsync(admin, ActivityLogTypeCustom.AddPlacement, $"CustomFormPlacement {placement}");
     }
 
     [Fact]
     public async Task DeletingValueFieldPlacementAndFormRemovesTheirChildren()
     {
-        var (admin, form) = await FormAsync("gone-form");
+        var admin = await host.SignInAsync();
+        var form = await Host.CreateFormAsync(admin, "gone-form", ("Published", "true"));
         var topic = await FieldAsync(admin, form, "Topic", CustomFormFieldControlType.DropdownList);
         var values = await ValuesAsync(admin, topic, "Sales", "Support");
         var note = await FieldAsync(admin, form, "Note", CustomFormFieldControlType.TextBox);
@@ -129,6 +116,6 @@ public class AdminFormsTests(Host host) : IClassFixture<Host>
         Assert.Equal(HttpStatusCode.NotFound, (await host.Browser().GetAsync("/gone-form")).StatusCode);
         foreach (var (keyword, entity) in new[] { (ActivityLogTypeCustom.DeleteFieldValue, $"CustomFormFieldValue {values[0]}"), (ActivityLogTypeCustom.DeleteField, $"CustomFormField {note}"),
             (ActivityLogTypeCustom.DeletePlacement, $"CustomFormPlacement {placement}"), (ActivityLogTypeCustom.DeleteForm, $"CustomForm {form}") })
-            await LoggedAsync(admin, keyword, entity);
+            await Host.LoggedAsync(admin, keyword, entity);
     }
 }

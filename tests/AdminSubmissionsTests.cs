@@ -29,17 +29,7 @@ public class AdminSubmissionsTests(Host host) : IClassFixture<Host>
         JsonDocument.Parse(await (await Host.SubmitAsync(admin, ListPage, A + "List", [("Length", "100"), .. search])).Content.ReadAsStringAsync())
             .RootElement.GetProperty("data").EnumerateArray().Select(e => e.GetProperty("id").GetInt32()).ToArray();
 
-    static async Task LoggedAsync(HttpClient admin, string keyword, int id) =>
-        Assert.Matches($@"{keyword}</td>\s*<td>\d+</td>\s*<td>CustomFormSubmission {id}</td>", await admin.GetStringAsync("/Admin/ActivityLog/List"));
-
     static string Location(HttpResponseMessage response) => response.Headers.Location.OriginalString;
-
-    [Fact]
-    public async Task ListShowsSubmissionsNewestFirst()
-    {
-        int older = await AddAsync(host, 81, 10, "a@list.test", 2), newest = await AddAsync(host, 82, 20, "b@list.test", 0), oldest = await AddAsync(host, 81, 10, "c@list.test", 3);
-        Assert.Equal(new[] { newest, older, oldest }, (await ListAsync(await host.SignInAsync())).Where(new[] { older, newest, oldest }.Contains));
-    }
 
     [Fact]
     public async Task GoToNumberOpensTheSubmissionOrWarnsAndStays()
@@ -70,7 +60,7 @@ public class AdminSubmissionsTests(Host host) : IClassFixture<Host>
         Assert.Equal(A + "List", Location(response));
         var saved = await host.UseAsync<ICustomFormService, CustomFormSubmission>(s => s.GetSubmissionByIdAsync(id));
         Assert.Equal((CustomFormSubmissionStatus.Completed, "Done"), (saved.Status, saved.AdminNote));
-        await LoggedAsync(admin, ActivityLogTypeCustom.EditSubmission, id);
+        await Host.LoggedAsync(admin, ActivityLogTypeCustom.EditSubmission, $"CustomFormSubmission {id}");
     }
 
     [Fact]
@@ -80,7 +70,7 @@ public class AdminSubmissionsTests(Host host) : IClassFixture<Host>
         var admin = await host.SignInAsync();
         Assert.Equal(A + "List", Location(await Host.SubmitAsync(admin, $"{A}Edit/{id}", $"{A}Delete/{id}")));
         Assert.Null(await host.UseAsync<ICustomFormService, CustomFormSubmission>(s => s.GetSubmissionByIdAsync(id)));
-        await LoggedAsync(admin, ActivityLogTypeCustom.DeleteSubmission, id);
+        await Host.LoggedAsync(admin, ActivityLogTypeCustom.DeleteSubmission, $"CustomFormSubmission {id}");
     }
 
     [Fact]

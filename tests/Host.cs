@@ -49,4 +49,13 @@ public class Host : WebApplicationFactory<Program>
         var all = fields.Append(("__RequestVerificationToken", WebUtility.HtmlDecode(token.Groups[1].Success ? token.Groups[1].Value : token.Groups[2].Value)));
         return await browser.PostAsync(action ?? page, Fields(all.ToArray()));
     }
+
+    /// <summary>Creates a form through the admin with this slug (and name); returns its id.</summary>
+    public static async Task<int> CreateFormAsync(HttpClient admin, string slug, params (string, string)[] more) =>
+        int.Parse((await SubmitAsync(admin, "/Admin/CustomForm/Create", null, [("Name", slug), ("PageTitle", slug + " title"), ("SendButtonCaption", "Send"),
+            ("SeName", slug), .. more, ("save-continue", "")])).Headers.Location.OriginalString.Split('/')[^1]);
+
+    /// <summary>Checks that the host's activity log page lists an entry of this type for this entity.</summary>
+    public static async Task LoggedAsync(HttpClient admin, string keyword, string entity) =>
+        Assert.Matches($@"{keyword}</td>\s*<td>\d+</td>\s*<td>{entity}</td>", await admin.GetStringAsync("/Admin/ActivityLog/List"));
 }

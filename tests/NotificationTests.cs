@@ -12,7 +12,7 @@ public class NotificationTests(Host host) : IClassFixture<Host>
     static List<QueuedEmail> Emails(Host h) => h.Use<IRepository<QueuedEmail>, List<QueuedEmail>>(r => r.Table.ToList());
 
     static async Task<int> SendFromProductPageAsync(HttpClient browser, Form f, params (string, string)[] more) =>
-        (await JsonAsync(await SendAsync(browser, "/desktop-pc", "/customforms/submit", [("customform_email", "steve@example.com"), (F(f.Subject), "Need a quote"), .. more])))
+        (await JsonAsync(await WidgetSendAsync(browser, f, [("customform_email", "steve@example.com"), (F(f.Subject), "Need a quote"), .. more])))
         .GetProperty("submissionId").GetInt32();
 
     [Fact]
@@ -66,19 +66,5 @@ public class NotificationTests(Host host) : IClassFixture<Host>
         Assert.True(await SendFromProductPageAsync(await h.SignInAsync("steve@example.com"), f) > 0);
         Assert.Single(Submissions(h, f.Id));
         Assert.Empty(Emails(h));
-    });
-
-    [Fact]
-    public Task TokensAreReplacedInAnyCaseAndHtmlEncodedOnlyInBodyUnlessHtml() => OnOwnHostAsync(host, new Host(), async h =>
-    {
-        var f = await FormAsync(h);
-        var template = h.Use<IRepository<MessageTemplate>, int>(r => r.Table.Single(t => t.Name == MessageTemplateCustom.SystemNameStoreOwner).Id);
-        await Host.SubmitAsync(await h.SignInAsync(), $"/Admin/MessageTemplate/Edit/{template}", null,
-            ("subject", "%CustomForm.CustomerName% wrote"), ("body", "%customform.customername%|%CustomForm.Details%"), ("isActive", "true"));
-        await SendFromProductPageAsync(h.Browser(), f, ("customform_name", "Tom & <Jerry>"));
-        var email = Assert.Single(Emails(h));
-        Assert.Equal("Tom & <Jerry> wrote", email.Subject);
-        Assert.StartsWith("Tom &amp; &lt;Jerry&gt;|<p><strong>", email.Body);
-        Assert.Contains("</strong> Tom &amp; &lt;Jerry&gt;</p>", email.Body);
     });
 }

@@ -76,17 +76,27 @@ public class SettingsTests(Host host) : IClassFixture<Host>
     }
 
     [Fact]
-    public async Task SerialNumberStaysUnconfirmedAndTrialIsNotExtended()
+    public async Task SerialNumberIsStoredTrimmedAndTheServersRefusalsAreShown()
     {
         var admin = await host.SignInAsync();
         var html = await (await PostAsync(admin, "Configure", ("Enabled", "true"), ("SerialNumber", " ABC-123 "))).Content.ReadAsStringAsync();
         Assert.Equal("ABC-123", host.Use<CustomFormsSettings, string>(s => s.SerialNumber));
-        Assert.Contains("<b>Unconfirmed</b>", html);
-        Assert.Matches("Error\">[^<]*ABC-123", html);
+        Assert.DoesNotContain("<b>Registered</b>", html);
+        Assert.Contains("notification Error", html);
         Assert.Equal(System.Net.HttpStatusCode.Redirect, (await admin.GetAsync(Actions + "ExtendTrial")).StatusCode);
-        html = await admin.GetStringAsync(Page);
-        Assert.Matches("Error\">[^<]*extend", html);
-        Assert.Contains("<b>Unconfirmed</b>", html);
+        Assert.Contains("notification Error", await admin.GetStringAsync(Page));
+    }
+
+    [Fact]
+    public async Task LicenceCheckKeepsPlacedFormsOutOfWidgetZones()
+    {
+        var f = await StorefrontTests.FormAsync(host);
+        var admin = await host.SignInAsync();
+        await PostAsync(admin, "ClearLogFile");
+        await PostAsync(admin, "Configure", ("Enabled", "true"), ("showDebugInfo", "true"));
+        Assert.DoesNotContain($"data-cf=\"{f.Id}\"", await host.Browser().GetStringAsync("/desktop-pc"));
+        Assert.Contains("CustomFormsWidget: License status: TrialExpired", await admin.GetStringAsync(Actions + "GetLogFile"));
+        Assert.Contains("<b>TrialExpired</b>", await admin.GetStringAsync(Page));
     }
 
     [Fact]

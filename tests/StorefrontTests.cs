@@ -4,6 +4,8 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using MelveVo.Plugin.Misc.CustomForms;
 using MelveVo.Plugin.Misc.CustomForms.Domain;
+using MelveVo.Plugin.Misc.CustomForms.Factories;
+using MelveVo.Plugin.Misc.CustomForms.Models;
 using MelveVo.Plugin.Misc.CustomForms.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
@@ -16,7 +18,7 @@ using static MelveVo.Plugin.Misc.CustomForms.Domain.CustomFormFieldControlType;
 
 namespace CustomForms.Tests;
 
-/// <summary>Issue 4: a form on its page and in a product page zone, sent, with a condition, an upload and the abuse guards.
+/// <summary>Issue 4: a form on its page and through the widget submit route, sent, with a condition, an upload and the abuse guards; the placement rules behind the licence check.
 /// Seeded: products 1 Desktop PC (category 1 Computers), 2 Light notebook (category 2 Notebooks, under Computers), 4 Cotton T-shirt (Apparel).</summary>
 public class StorefrontTests(Host host) : IClassFixture<Host>
 {
@@ -65,6 +67,10 @@ public class StorefrontTests(Host host) : IClassFixture<Host>
         return await browser.PostAsync(action ?? page, Host.Fields(hidden.Concat(fields).ToArray()));
     }
 
+    /// <summary>Sends the form through the widget submit route, as its placement on the Desktop PC page would: with the form page's hidden inputs and antiforgery token.</summary>
+    public static Task<HttpResponseMessage> WidgetSendAsync(HttpClient browser, Form f, params (string Name, string Value)[] fields) =>
+        SendAsync(browser, "/t2-form", "/customforms/submit", [(CustomFormNames.PlacementId, $"{f.Placement}"), (CustomFormNames.ProductId, "1"), .. fields]);
+
     static async Task<JsonElement> UploadAsync(HttpClient browser, int fieldId, string name, int size) =>
         await JsonAsync(await browser.PostAsync($"/customforms/upload/{fieldId}", new MultipartFormDataContent { { new ByteArrayContent(new byte[size]), "file", name } }));
 
@@ -80,49 +86,36 @@ public class StorefrontTests(Host host) : IClassFixture<Host>
     {
         var f = await FormAsync(host);
         var browser = host.Browser();
+        var count = Submissions(host, f.Id).Count;
         var page = await browser.GetStringAsync("/t2-form");
         foreach (var name in new[] { F(f.Subject), F(f.Kind), F(f.When) + "_year", F(f.Tags), F(f.Colour), F(f.Note), F(f.File) })
             Assert.Contains($"name=\"{name}\"", page);
         var empty = await (await SendAsync(browser, "/t2-form", null, ("send-form", "1"))).Content.ReadAsStringAsync();
         Assert.Contains("Subject is required.", empty);
         Assert.Contains("E-mail is required.", empty);
-        Assert.Empty(Submissions(host, f.Id));
+        Assert.Equal(count, Submissions(host, f.Id).Count);
         var sent = await (await SendAsync(browser, "/t2-form", null, ("send-form", "1"), ("customform_email", "ann@example.com"), (F(f.Subject), "Hello there"), (F(f.Kind), $"{f.Bug}"),
             (F(f.When) + "_day", "15"), (F(f.When) + "_month", "3"), (F(f.When) + "_year", "2026"), (F(f.Tags), $"{f.Red}"), (F(f.Tags), $"{f.Blue}"), (F(f.Colour), "#00FF00"),
             (F(f.Note), "Line one\nLine two"))).Content.ReadAsStringAsync();
         Assert.Contains("<b>Thanks, we reply soon</b>", sent);
-        var s = Assert.Single(Submissions(host, f.Id));
+        var s = Assert.Single(Submissions(host, f.Id).Skip(count));
         Assert.Equal(("ann@example.com", CustomFormSourceType.Page), (s.CustomerEmail, s.SourceType));
         Assert.Matches("Subject.*Hello there.*Kind.*Bug.*When.*03/15/2026.*Tags.*Red.*Tags.*Blue.*Colour.*#00ff00.*Note.*Line one.*Line two", s.DetailsHtml);
     }
 
     [Fact]
-    public async Task ProductPagesOfPlacedCategoryShowFormAndWidgetSubmitAnswersJson()
+    public async Task WidgetSubmitRefusesEmptyAndAnswersJsonWithTheThankYou()
     {
         var f = await FormAsync(host);
         var browser = host.Browser();
-        var form = $"data-cf=\"{f.Id}\"";
-        Assert.Contains(form, await browser.GetStringAsync("/desktop-pc"));
-        Assert.Contains(form, await browser.GetStringAsync("/light-notebook"));
-        Assert.DoesNotContain(form, await browser.GetStringAsync("/cotton-t-shirt"));
-        var empty = await JsonAsync(await SendAsync(browser, "/light-notebook", "/customforms/submit"));
+        var empty = await JsonAsync(await WidgetSendAsync(browser, f));
         Assert.False(empty.GetProperty("success").GetBoolean());
         Assert.Contains(empty.GetProperty("errors").EnumerateArray(), e => e.GetProperty("key").GetString() == F(f.Subject));
-        var sent = await JsonAsync(await SendAsync(browser, "/light-notebook", "/customforms/submit", ("customform_email", "bob@example.com"), (F(f.Subject), "From widget")));
+        var sent = await JsonAsync(await WidgetSendAsync(browser, f, ("customform_email", "bob@example.com"), (F(f.Subject), "From widget")));
         Assert.Contains("Thanks, we reply soon", sent.GetProperty("html").GetString());
         var s = Submissions(host, f.Id).Single(s => s.Id == sent.GetProperty("submissionId").GetInt32());
-        Assert.Equal((f.Placement, "product_details_bottom", 2), (s.PlacementId, s.WidgetZone, s.ProductId));
+        Assert.Equal((f.Placement, "product_details_bottom", 1, CustomFormSourceType.Widget), (s.PlacementId, s.WidgetZone, s.ProductId, s.SourceType));
         Assert.Contains("From widget", s.ValuesXml);
-    }
-
-    [Fact]
-    public async Task ConditionFieldShowsOnlyWhenItsValueIsChosen()
-    {
-        var f = await FormAsync(host);
-        var browser = host.Browser();
-        Assert.Contains($"data-cf-field=\"{f.IdeaText}\" style=\"display:none\"", await browser.GetStringAsync("/t2-form"));
-        Assert.Equal(f.IdeaText, Assert.Single(Ids(await FieldChangeAsync(browser, f, (F(f.Kind), f.Idea.ToString())), "enabledfieldids")));
-        Assert.Equal(f.IdeaText, Assert.Single(Ids(await FieldChangeAsync(browser, f, (F(f.Kind), f.Bug.ToString())), "disabledfieldids")));
     }
 
     [Fact]
@@ -135,7 +128,7 @@ public class StorefrontTests(Host host) : IClassFixture<Host>
         var uploaded = await UploadAsync(browser, f.File, "note.txt", 1024);
         Assert.Equal(1024, (await browser.GetByteArrayAsync(uploaded.GetProperty("downloadUrl").GetString())).Length);
         var guid = uploaded.GetProperty("downloadGuid").GetString();
-        var sent = await JsonAsync(await SendAsync(browser, "/desktop-pc", "/customforms/submit", ("customform_email", "c@example.com"), (F(f.Subject), "With file"), (F(f.File), guid)));
+        var sent = await JsonAsync(await WidgetSendAsync(browser, f, ("customform_email", "c@example.com"), (F(f.Subject), "With file"), (F(f.File), guid)));
         var s = Submissions(host, f.Id).Single(s => s.Id == sent.GetProperty("submissionId").GetInt32());
         Assert.Contains(guid, s.ValuesXml);
         Assert.Contains("note.txt", s.DetailsHtml);
@@ -170,8 +163,8 @@ public class StorefrontTests(Host host) : IClassFixture<Host>
         Assert.True((await UploadAsync(browser, f.File, "a.txt", 1)).GetProperty("success").GetBoolean());
         Assert.Equal("Too many files uploaded. Please try again later.", (await UploadAsync(browser, f.File, "b.txt", 1)).GetProperty("message").GetString());
         (string, string)[] fields = [("customform_email", "d@example.com"), (F(f.Subject), "Again and again")];
-        Assert.True((await JsonAsync(await SendAsync(browser, "/desktop-pc", "/customforms/submit", fields))).GetProperty("success").GetBoolean());
-        var refused = await JsonAsync(await SendAsync(browser, "/desktop-pc", "/customforms/submit", fields));
+        Assert.True((await JsonAsync(await WidgetSendAsync(browser, f, fields))).GetProperty("success").GetBoolean());
+        var refused = await JsonAsync(await WidgetSendAsync(browser, f, fields));
         Assert.Equal("Too many forms sent from your address. Please try again later.", refused.GetProperty("errors")[0].GetProperty("message").GetString());
         Assert.Single(Submissions(h, f.Id));
     });
@@ -184,7 +177,7 @@ public class StorefrontTests(Host host) : IClassFixture<Host>
         var count = Submissions(host, f.Id).Count;
         (string, string)[] fields = [("customform_email", "e@example.com"), (F(f.Subject), "I am a bot"), ("hpinput", "filled"), ("send-form", "1")];
         Assert.Equal(HttpStatusCode.Redirect, (await SendAsync(browser, "/t2-form", null, fields)).StatusCode);
-        Assert.False((await JsonAsync(await SendAsync(browser, "/desktop-pc", "/customforms/submit", fields))).GetProperty("success").GetBoolean());
+        Assert.False((await JsonAsync(await WidgetSendAsync(browser, f, fields))).GetProperty("success").GetBoolean());
         Assert.Equal(count, Submissions(host, f.Id).Count);
     }
 
@@ -215,6 +208,8 @@ public class StorefrontTests(Host host) : IClassFixture<Host>
     {
         var f = await FormAsync(host);
         var browser = host.Browser();
+        Assert.Contains($"data-cf-field=\"{f.IdeaText}\" style=\"display:none\"", await browser.GetStringAsync("/t2-form"));
+        Assert.Equal(f.IdeaText, Assert.Single(Ids(await FieldChangeAsync(browser, f, (F(f.Kind), f.Idea.ToString())), "enabledfieldids")));
         var unchosen = await FieldChangeAsync(browser, f);
         Assert.Equal(f.IdeaText, Assert.Single(Ids(unchosen, "disabledfieldids")));
         Assert.Empty(Ids(unchosen, "enabledfieldids"));
@@ -229,7 +224,7 @@ public class StorefrontTests(Host host) : IClassFixture<Host>
     }
 
     [Fact]
-    public async Task PlacementMatchesZonePageTypeCategoryTreeAndPublishedState()
+    public async Task PlacementMatchesZonePageTypeCategoryTreeDatesAndPublishedStateAndGivesTheWidgetModel()
     {
         var f = await FormAsync(host);
         var other = new CustomFormPlacement { CustomFormId = f.Id, WidgetZone = "t2_zone", Published = true, ApplyToCategoryPages = true, ApplyToProductsOfCategories = true };
@@ -243,14 +238,26 @@ public class StorefrontTests(Host host) : IClassFixture<Host>
         async Task<string> Shown(string zone, CustomFormPageType type, int id) => string.Join(",", (await host.UseAsync<ICustomFormPlacementService, IList<CustomFormPlacementRule>>(s =>
             s.GetMatchingRulesAsync(zone, new CustomFormPageContext { PageType = type, ProductId = type == CustomFormPageType.Product ? id : 0, CategoryId = id }))).Select(r => r.PlacementId));
         Assert.Equal($"{f.Placement}", await Shown("product_details_bottom", CustomFormPageType.Product, 2));
+        var model = await host.UseAsync<IServiceProvider, PublicCustomFormModel>(async sp =>
+        {
+            var context = new CustomFormPageContext { PageType = CustomFormPageType.Product, ProductId = 2, PageUrl = "/light-notebook" };
+            var rule = Assert.Single(await sp.GetService<ICustomFormPlacementService>().GetMatchingRulesAsync("product_details_bottom", context));
+            return await sp.GetService<ICustomFormPublicModelFactory>().PrepareCustomFormModelAsync(null, await sp.GetService<ICustomFormService>().GetFormByIdAsync(f.Id), true, rule, context);
+        });
+        Assert.Equal((f.Placement, "product_details_bottom", 2, "/light-notebook"), (model.PlacementId, model.WidgetZone, model.SourceProductId, model.SourcePageUrl));
+        Assert.Contains(model.Fields, field => field.Id == f.Subject);
         Assert.Equal("", await Shown("product_details_bottom", CustomFormPageType.Category, 1));
         Assert.Equal($"{other.Id}", await Shown("t2_zone", CustomFormPageType.Category, 1));
         Assert.Equal("", await Shown("t2_zone", CustomFormPageType.Category, 2));
         Assert.Equal("", await Shown("t2_zone", CustomFormPageType.Product, 2));
         Assert.Equal($"{other.Id}", await Shown("t2_zone", CustomFormPageType.Product, 4));
         Assert.Equal("", await Shown("t2_zone", CustomFormPageType.Home, 0));
-        other.Published = false;
-        await host.UseAsync<ICustomFormService, int>(async s => { await s.UpdatePlacementAsync(other); return 0; });
-        Assert.Equal("", await Shown("t2_zone", CustomFormPageType.Product, 4));
+        // an ended placement, then an unpublished one
+        foreach (var change in new Action[] { () => other.EndDateUtc = DateTime.UtcNow.AddDays(-1), () => (other.EndDateUtc, other.Published) = (null, false) })
+        {
+            change();
+            await host.UseAsync<ICustomFormService, int>(async s => { await s.UpdatePlacementAsync(other); return 0; });
+            Assert.Equal("", await Shown("t2_zone", CustomFormPageType.Product, 4));
+        }
     }
 }
