@@ -1,3 +1,5 @@
+using System.Net;
+using System.Text.RegularExpressions;
 using MelveVo.Plugin.Misc.CustomForms;
 using Nop.Core.Domain.Logging;
 using Nop.Core.Domain.Messages;
@@ -47,13 +49,11 @@ public class NotificationTests(Host host) : IClassFixture<Host>
         var count = Logged();
         await SendFromProductPageAsync(browser, f);
         Assert.Equal(count, Logged());
-        await host.UseAsync<IRepository<ActivityLogType>, bool>(async r =>
-        {
-            var type = r.Table.Single(t => t.SystemKeyword == ActivityLogTypeCustom.Submit);
-            type.Enabled = true;
-            await r.UpdateAsync(type);
-            return true;
-        });
+        //the admin ticks "Submit a form" on the activity log page and saves, the other boxes as they were
+        var admin = await host.SignInAsync();
+        var ticked = Regex.Matches(await admin.GetStringAsync("/Admin/ActivityLog/List"), "<td>([^<]*)</td><td>[^<]*</td><td><input type=\"checkbox\" name=\"enabled\" value=\"(\\d+)\"( checked)?")
+            .Where(m => m.Groups[3].Success || m.Groups[1].Value == "Submit a form").Select(m => ("enabled", m.Groups[2].Value));
+        Assert.Equal(HttpStatusCode.Redirect, (await Host.SubmitAsync(admin, "/Admin/ActivityLog/List", "/Admin/ActivityLog/Types", [.. ticked])).StatusCode);
         await SendFromProductPageAsync(browser, f);
         Assert.Equal(count + 1, Logged());
     }

@@ -189,6 +189,21 @@ public class StorefrontTests(Host host) : IClassFixture<Host>
     }
 
     [Fact]
+    public Task CaptchaOfFormWithDisplayCaptchaRefusesEmptyAndSendsFilled() => OnOwnHostAsync(host, new Host(), async h =>
+    {
+        var f = await FormAsync(h);
+        var browser = h.Browser();
+        Assert.DoesNotContain("g-recaptcha-response", await browser.GetStringAsync("/t2-form"));
+        await h.UseAsync<ICustomFormService, bool>(async s => { var form = await s.GetFormByIdAsync(f.Id); form.DisplayCaptcha = true; await s.UpdateFormAsync(form); return true; });
+        Assert.Contains("name=\"g-recaptcha-response\"", await browser.GetStringAsync("/t2-form"));
+        (string, string)[] fields = [("send-form", "1"), ("customform_email", "h@example.com"), (F(f.Subject), "Am I human")];
+        Assert.Contains("The CAPTCHA answer is not valid.", await (await SendAsync(browser, "/t2-form", null, [.. fields, ("g-recaptcha-response", "")])).Content.ReadAsStringAsync());
+        Assert.Empty(Submissions(h, f.Id));
+        Assert.Contains("<b>Thanks, we reply soon</b>", await (await SendAsync(browser, "/t2-form", null, [.. fields, ("g-recaptcha-response", "token")])).Content.ReadAsStringAsync());
+        Assert.Single(Submissions(h, f.Id));
+    });
+
+    [Fact]
     public async Task QueryStringPrefillsFields()
     {
         var f = await FormAsync(host);

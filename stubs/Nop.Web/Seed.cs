@@ -89,6 +89,8 @@ public static class Seed
         var settingService = sp.GetRequiredService<ISettingService>();
         await settingService.SaveSettingAsync(new EmailAccountSettings { DefaultEmailAccountId = account.Id });
         await settingService.SaveSettingAsync(new SecuritySettings { HoneypotInputName = "hpinput", LogHoneypotDetection = true });
+        //reCAPTCHA on, with the stand-in that accepts any non-empty g-recaptcha-response
+        await settingService.SaveSettingAsync(new CaptchaSettings { Enabled = true, CaptchaType = CaptchaType.CheckBoxReCaptchaV2 });
         //the host's own strings that the plug-in's pages read
         await sp.GetRequiredService<ILocalizationService>().AddOrUpdateLocaleResourceAsync(new Dictionary<string, string>
         {

@@ -1,4 +1,4 @@
-// Stand-in for the host's admin pages: dashboard with system warnings, plug-ins, customers, queued e-mails, activity log, pictures.
+// Stand-in for the host's admin pages: dashboard with system warnings, plug-ins, customers, queued e-mails, activity log and its types, pictures.
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Gdpr;
@@ -78,10 +78,26 @@ public class HostAdminController(PluginHost plugins, IEventPublisher eventPublis
             emails.Table.OrderByDescending(e => e.Id).AsEnumerable().Select(e => new object[] { e.Id, e.CreatedOnUtc, e.From, $"{e.ToName} <{e.To}>", e.Subject, e.Body })));
 
     [HttpGet("Admin/ActivityLog/List")]
-    public IActionResult ActivityLog([FromServices] IRepository<ActivityLog> log, [FromServices] IRepository<ActivityLogType> types) =>
-        View("Table", new HostTable("Activity log", ["Id", "Created on", "Type", "Customer", "Entity", "Comment"],
+    public IActionResult ActivityLog([FromServices] IRepository<ActivityLog> log, [FromServices] IRepository<ActivityLogType> types)
+    {
+        ViewBag.ActivityTypes = types.Table.OrderBy(t => t.Name).ToList();
+        return View("Table", new HostTable("Activity log", ["Id", "Created on", "Type", "Customer", "Entity", "Comment"],
             log.Table.OrderByDescending(e => e.Id).AsEnumerable().Select(e => new object[]
                 { e.Id, e.CreatedOnUtc, types.Table.FirstOrDefault(t => t.Id == e.ActivityLogTypeId)?.SystemKeyword, e.CustomerId, $"{e.EntityName} {e.EntityId}", e.Comment })));
+    }
+
+    //the ticked boxes of the activity log page: those types are enabled, all others disabled
+    [HttpPost("Admin/ActivityLog/Types")]
+    public async Task<IActionResult> ActivityTypes(int[] enabled, [FromServices] IRepository<ActivityLogType> types)
+    {
+        foreach (var type in types.Table.Where(t => t.Enabled != enabled.Contains(t.Id)).ToList())
+        {
+            type.Enabled = !type.Enabled;
+            await types.UpdateAsync(type);
+        }
+        notificationService.SuccessNotification("Activity types saved");
+        return Redirect("/Admin/ActivityLog/List");
+    }
 
     [HttpGet("Admin/MessageTemplate/Edit/{id:int}")]
     public IActionResult EditTemplate(int id, [FromServices] IRepository<MessageTemplate> templates) =>
