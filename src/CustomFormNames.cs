@@ -85,12 +85,29 @@ public static class CustomFormNames
     /// </summary>
     public const string SendButton = "send-form";
 
+    /// <summary>
+    /// Suffix of the day input of a date picker field.
+    /// </summary>
     public const string Field_Datepicker_Date_Day = "_day";
+
+    /// <summary>
+    /// Suffix of the month input of a date picker field.
+    /// </summary>
     public const string Field_Datepicker_Date_Month = "_month";
+
+    /// <summary>
+    /// Suffix of the year input of a date picker field.
+    /// </summary>
     public const string Field_Datepicker_Date_Year = "_year";
 
+    /// <summary>
+    /// Names used in the XML of the selected field values.
+    /// </summary>
     public static class Xml
     {
+        /// <summary>
+        /// Name of the attribute holding the control type id of a field.
+        /// </summary>
         public const string TYPE_ATTRIBUTE_NAME = "Type";
     }
 }

@@ -176,20 +176,44 @@ public static class CustomFormsDefaults
     /// </summary>
     public const string RichEditorTemplatePath = $"{ViewsPath}CustomFormAdmin/EditorTemplates/RichEditor.cshtml";
 
+    /// <summary>
+    /// URL of the admin configuration page of the plugin (also the pattern of its route)
+    /// </summary>
     public const string ConfigurationRouteName = "admin/custom-form/settings";
 
+    /// <summary>
+    /// Name of the admin controller of the plugin settings
+    /// </summary>
     public const string ControllerName = "CustomFormSettings";
 
+    /// <summary>
+    /// Prefix of the plugin's localization string resource names, with the trailing dot
+    /// </summary>
     public const string LocaleStringResourcesPrefix = ResourcePrefix + ".";
 
+    /// <summary>
+    /// System name of the message template sent to the store owner on a submission
+    /// </summary>
     public const string MessageTemplateSystemNameStoreOwner = MessageTemplateCustom.SystemNameStoreOwner;
 
+    /// <summary>
+    /// System name of the message template sent to the customer on a submission
+    /// </summary>
     public const string MessageTemplateSystemNameCustomer = MessageTemplateCustom.SystemNameCustomer;
 
+    /// <summary>
+    /// System name of the permission to manage form submissions
+    /// </summary>
     public const string PermissionSystemName = Infrastructure.CustomFormsPermissionConfigManager.MANAGE_SUBMISSIONS;
 
+    /// <summary>
+    /// Prefix of the download URL that marks a download as a file field upload
+    /// </summary>
     public const string UploadDownloadUrlPrefix = UploadMarkerPrefix;
 
+    /// <summary>
+    /// Prefix of the marker in the download URL of a file field upload
+    /// </summary>
     public const string DownloadMarkerPrefix = UploadMarkerPrefix;
 
     /// <summary>
@@ -197,25 +221,58 @@ public static class CustomFormsDefaults
     /// </summary>
     public const string DownloadGuidRouteName = "GetFileUpload";
 
+    /// <summary>
+    /// Cache key prefix of all plugin cache entries, removed when the plugin settings are saved
+    /// </summary>
     public const string MechanismByPrefixForPluginSettingsCacheKeys = CachePrefix;
 
+    /// <summary>
+    /// Cache key prefix of the view and style paths resolved for a theme
+    /// </summary>
     public const string PublicStylePrefixCacheKey = $"{CachePrefix}themes.path";
 
+    /// <summary>
+    /// Cache key prefix of the cached forms
+    /// </summary>
     public const string FormsPrefix = $"{CachePrefix}forms";
 
+    /// <summary>
+    /// Cache key prefix of the cached form fields
+    /// </summary>
     public const string FieldsByFormPrefix = $"{CachePrefix}field";
 
+    /// <summary>
+    /// Cache key prefix of the cached placements
+    /// </summary>
     public const string WidgetByZonePrefix = $"{CachePrefix}placement";
 
+    /// <summary>
+    /// File extension of a view
+    /// </summary>
     public const string ViewsFileExtension = ".cshtml";
 
+    /// <summary>
+    /// File extension of a style sheet
+    /// </summary>
     public const string StyleFileExtension = ".css";
 
+    /// <summary>
+    /// Path of the storefront view of a form on its own page, resolved in the views folder of the theme or the plugin
+    /// </summary>
     public const string PublicCustomFormViewPath = "Default/PublicInfo/CustomForm";
 
+    /// <summary>
+    /// Path of the storefront view of a form in a widget zone, resolved in the views folder of the theme or the plugin
+    /// </summary>
     public const string PublicCustomFormWidgetViewPath = "Default/PublicInfo/CustomFormWidget";
 
+    /// <summary>
+    /// Path of the storefront view of the customer's own submissions, resolved in the views folder of the theme or the plugin
+    /// </summary>
     public const string MySubmissionsViewPath = "Default/PublicInfo/MySubmissions";
 
+    /// <summary>
+    /// Path of the storefront view of a submission of the customer, resolved in the views folder of the theme or the plugin
+    /// </summary>
     public const string MySubmissionDetailsViewPath = "Default/PublicInfo/SubmissionDetails";
 }

@@ -38,10 +38,20 @@ public class RouteProvider : BaseRouteProvider, IRouteProvider
             $"{prefix}customforms/submission/{{submissionId:min(1)}}",
             new { controller = "CustomForm", action = "SubmissionDetails" });
  
-        // Admin menu links.
-        foreach (var (url, controller, action) in new[] { ("admin/custom-form-submission/list", "CustomFormSubmissionAdmin", "List"),
-            ("admin/custom-form/list", "CustomForm", "List"), (CustomFormsDefaults.ConfigurationRouteName, "CustomFormSettings", "Configure") })
-            endpointRouteBuilder.MapControllerRoute($"MelveVo.CustomForms.Admin.{controller}", url, new { area = AreaNames.ADMIN, controller, action });
+        // Admin menu link: form submissions.
+        endpointRouteBuilder.MapControllerRoute("MelveVo.CustomForms.Admin.CustomFormSubmissionAdmin",
+            "admin/custom-form-submission/list",
+            new { area = AreaNames.ADMIN, controller = "CustomFormSubmissionAdmin", action = "List" });
+ 
+        // Admin menu link: forms.
+        endpointRouteBuilder.MapControllerRoute("MelveVo.CustomForms.Admin.CustomForm",
+            "admin/custom-form/list",
+            new { area = AreaNames.ADMIN, controller = "CustomForm", action = "List" });
+ 
+        // Admin menu link: plugin settings (the configuration page).
+        endpointRouteBuilder.MapControllerRoute("MelveVo.CustomForms.Admin.CustomFormSettings",
+            CustomFormsDefaults.ConfigurationRouteName,
+            new { area = AreaNames.ADMIN, controller = "CustomFormSettings", action = "Configure" });
     }
  
     /// <summary>

@@ -78,7 +78,7 @@ public class CustomerNavigationEventConsumer : IConsumer<ModelPreparedEvent<Base
         {
             RouteName = CustomFormsDefaults.MySubmissionsRouteName,
             Title = await _localizationService.GetResourceAsync("Plugins.Melvevo.Misc.CustomForms.Account.Title"),
-            Tab = CustomFormsDefaults.CustomerNavigationTabId,
+            Tab = 731,
             ItemClass = "fal fa-id-card"
         });
     }

@@ -1,4 +1,3 @@
-using System.Linq.Expressions;
 using FluentValidation;
 using MelveVo.Plugin.Misc.CustomForms.Areas.Admin.Factories;
 using MelveVo.Plugin.Misc.CustomForms.Areas.Admin.Models;
@@ -7,7 +6,6 @@ using MelveVo.Plugin.Misc.CustomForms.Services;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core;
-using Nop.Core.Domain.Localization;
 using Nop.Services.Localization;
 using Nop.Services.Logging;
 using Nop.Services.Security;
@@ -16,7 +14,6 @@ using Nop.Services.Stores;
 using Nop.Web.Areas.Admin.Controllers;
 using Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions;
 using Nop.Web.Framework.Controllers;
-using Nop.Web.Framework.Models;
 using Nop.Web.Framework.Mvc.Filters;
 
 namespace MelveVo.Plugin.Misc.CustomForms.Areas.Admin.Controllers;
@@ -24,7 +21,6 @@ namespace MelveVo.Plugin.Misc.CustomForms.Areas.Admin.Controllers;
 /// <summary>
 /// Represents the admin controller for custom forms, their fields, field values and placements
 /// </summary>
-[CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
 public class CustomFormController : BaseAdminController
 {
     #region Fields
@@ -80,18 +76,43 @@ public class CustomFormController : BaseAdminController
     }
 
     /// <summary>
-    /// Saves each string of the locale models as the localized value of the entity property of the same name
+    /// Saves the localized values of the form
     /// </summary>
-    private async Task SaveLocalesAsync<TEntity>(TEntity entity, IEnumerable<ILocalizedLocaleModel> locales) where TEntity : BaseEntity, ILocalizedEntity
+    private async Task SaveLocalesAsync(CustomForm form, IList<CustomFormLocalizedModel> locales)
     {
         foreach (var locale in locales)
-            foreach (var property in locale.GetType().GetProperties().Where(p => p.PropertyType == typeof(string) && p.Name != "SeName"))
-            {
-                var parameter = Expression.Parameter(typeof(TEntity));
-                await _localizedEntityService.SaveLocalizedValueAsync(entity,
-                    Expression.Lambda<Func<TEntity, string>>(Expression.Property(parameter, property.Name), parameter),
-                    (string)property.GetValue(locale), locale.LanguageId);
-            }
+        {
+            await _localizedEntityService.SaveLocalizedValueAsync(form, entity => entity.PageTitle, locale.PageTitle, locale.LanguageId);
+            await _localizedEntityService.SaveLocalizedValueAsync(form, entity => entity.Description, locale.Description, locale.LanguageId);
+            await _localizedEntityService.SaveLocalizedValueAsync(form, entity => entity.ThankYouMessage, locale.ThankYouMessage, locale.LanguageId);
+            await _localizedEntityService.SaveLocalizedValueAsync(form, entity => entity.SendButtonCaption, locale.SendButtonCaption, locale.LanguageId);
+            await _localizedEntityService.SaveLocalizedValueAsync(form, entity => entity.MetaKeywords, locale.MetaKeywords, locale.LanguageId);
+            await _localizedEntityService.SaveLocalizedValueAsync(form, entity => entity.MetaDescription, locale.MetaDescription, locale.LanguageId);
+            await _localizedEntityService.SaveLocalizedValueAsync(form, entity => entity.MetaTitle, locale.MetaTitle, locale.LanguageId);
+        }
+    }
+
+    /// <summary>
+    /// Saves the localized values of the field
+    /// </summary>
+    private async Task SaveLocalesAsync(CustomFormField field, IList<CustomFormFieldLocalizedModel> locales)
+    {
+        foreach (var locale in locales)
+        {
+            await _localizedEntityService.SaveLocalizedValueAsync(field, entity => entity.Name, locale.Name, locale.LanguageId);
+            await _localizedEntityService.SaveLocalizedValueAsync(field, entity => entity.DefaultValue, locale.DefaultValue, locale.LanguageId);
+            await _localizedEntityService.SaveLocalizedValueAsync(field, entity => entity.Placeholder, locale.Placeholder, locale.LanguageId);
+            await _localizedEntityService.SaveLocalizedValueAsync(field, entity => entity.HintText, locale.HintText, locale.LanguageId);
+        }
+    }
+
+    /// <summary>
+    /// Saves the localized values of the field value
+    /// </summary>
+    private async Task SaveLocalesAsync(CustomFormFieldValue value, IList<CustomFormFieldValueLocalizedModel> locales)
+    {
+        foreach (var locale in locales)
+            await _localizedEntityService.SaveLocalizedValueAsync(value, entity => entity.Name, locale.Name, locale.LanguageId);
     }
 
     private async Task LogAsync(string systemKeyword, BaseEntity entity, string name)
@@ -206,39 +227,73 @@ public class CustomFormController : BaseAdminController
 
     #region Forms
 
-    public async Task<IActionResult> List() =>
-        View(ViewPath("List"), await _customFormAdminModelFactory.PrepareCustomFormSearchModelAsync(new CustomFormSearchModel()));
-
-    [HttpPost]
-    public async Task<IActionResult> List(CustomFormSearchModel searchModel) =>
-        Json(await _customFormAdminModelFactory.PrepareCustomFormListModelAsync(searchModel));
-
-    public async Task<IActionResult> Create() =>
-        View(ViewPath("Edit"), await _customFormAdminModelFactory.PrepareCustomFormModelAsync(new CustomFormModel(), null));
-
-    [HttpPost, ParameterBasedOnFormName("save-continue", "continueEditing")]
-    public async Task<IActionResult> Create(CustomFormModel model, bool continueEditing) =>
-        await SaveFormAsync(new CustomForm { CreatedOnUtc = DateTime.UtcNow }, model, continueEditing);
-
-    public async Task<IActionResult> Edit(int id) =>
-        await _customFormService.GetFormByIdAsync(id) is { } form
-            ? View(ViewPath("Edit"), await _customFormAdminModelFactory.PrepareCustomFormModelAsync(null, form))
-            : RedirectToAction(nameof(List));
-
-    [HttpPost, ParameterBasedOnFormName("save-continue", "continueEditing")]
-    public async Task<IActionResult> Edit(CustomFormModel model, bool continueEditing) =>
-        await _customFormService.GetFormByIdAsync(model.Id) is { } form
-            ? await SaveFormAsync(form, model, continueEditing)
-            : RedirectToAction(nameof(List));
-
-    [HttpPost]
-    public async Task<IActionResult> Delete(int id)
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> List()
     {
-        if (await _customFormService.GetFormByIdAsync(id) is { } form)
-        {
-            await _customFormService.DeleteFormAsync(form);
-            await LogAsync(ActivityLogTypeCustom.DeleteForm, form, form.Name);
-        }
+        var model = await _customFormAdminModelFactory.PrepareCustomFormSearchModelAsync(new CustomFormSearchModel());
+
+        return View(ViewPath("List"), model);
+    }
+
+    [HttpPost]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> List(CustomFormSearchModel searchModel)
+    {
+        var model = await _customFormAdminModelFactory.PrepareCustomFormListModelAsync(searchModel);
+
+        return Json(model);
+    }
+
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> Create()
+    {
+        var model = await _customFormAdminModelFactory.PrepareCustomFormModelAsync(new CustomFormModel(), null);
+
+        return View(ViewPath("Edit"), model);
+    }
+
+    [HttpPost]
+    [ParameterBasedOnFormName("save-continue", "continueEditing")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> Create(CustomFormModel model, bool continueEditing)
+    {
+        return await SaveFormAsync(new CustomForm { CreatedOnUtc = DateTime.UtcNow }, model, continueEditing);
+    }
+
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> Edit(int id)
+    {
+        var form = await _customFormService.GetFormByIdAsync(id);
+        if (form == null)
+            return RedirectToAction(nameof(List));
+
+        var model = await _customFormAdminModelFactory.PrepareCustomFormModelAsync(null, form);
+
+        return View(ViewPath("Edit"), model);
+    }
+
+    [HttpPost]
+    [ParameterBasedOnFormName("save-continue", "continueEditing")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> Edit(CustomFormModel model, bool continueEditing)
+    {
+        var form = await _customFormService.GetFormByIdAsync(model.Id);
+        if (form == null)
+            return RedirectToAction(nameof(List));
+
+        return await SaveFormAsync(form, model, continueEditing);
+    }
+
+    [HttpPost]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> Delete(int id)
+    {
+        var form = await _customFormService.GetFormByIdAsync(id);
+        if (form == null)
+            return RedirectToAction(nameof(List));
+
+        await _customFormService.DeleteFormAsync(form);
+        await LogAsync(ActivityLogTypeCustom.DeleteForm, form, form.Name);
 
         return RedirectToAction(nameof(List));
     }
@@ -248,35 +303,68 @@ public class CustomFormController : BaseAdminController
     #region Fields
 
     [HttpPost]
-    public async Task<IActionResult> FieldList(CustomFormFieldSearchModel searchModel) =>
-        Json(await _customFormAdminModelFactory.PrepareCustomFormFieldListModelAsync(searchModel));
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> FieldList(CustomFormFieldSearchModel searchModel)
+    {
+        var model = await _customFormAdminModelFactory.PrepareCustomFormFieldListModelAsync(searchModel);
 
-    public async Task<IActionResult> FieldCreate(int formId) =>
-        await _customFormService.GetFormByIdAsync(formId) is { } form
-            ? View(ViewPath("FieldEdit"), await _customFormAdminModelFactory.PrepareCustomFormFieldModelAsync(new CustomFormFieldModel { CustomFormId = form.Id }, null))
-            : RedirectToAction(nameof(List));
+        return Json(model);
+    }
 
-    [HttpPost, ParameterBasedOnFormName("save-continue", "continueEditing")]
-    public async Task<IActionResult> FieldCreate(CustomFormFieldModel model, bool continueEditing) =>
-        await _customFormService.GetFormByIdAsync(model.CustomFormId) is { } form
-            ? await SaveFieldAsync(new CustomFormField { CustomFormId = form.Id }, model, continueEditing)
-            : RedirectToAction(nameof(List));
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> FieldCreate(int formId)
+    {
+        var form = await _customFormService.GetFormByIdAsync(formId);
+        if (form == null)
+            return RedirectToAction(nameof(List));
 
-    public async Task<IActionResult> FieldEdit(int id) =>
-        await _customFormService.GetFieldByIdAsync(id) is { } field
-            ? View(ViewPath("FieldEdit"), await _customFormAdminModelFactory.PrepareCustomFormFieldModelAsync(null, field))
-            : RedirectToAction(nameof(List));
+        var model = await _customFormAdminModelFactory.PrepareCustomFormFieldModelAsync(new CustomFormFieldModel { CustomFormId = form.Id }, null);
 
-    [HttpPost, ParameterBasedOnFormName("save-continue", "continueEditing")]
-    public async Task<IActionResult> FieldEdit(CustomFormFieldModel model, bool continueEditing) =>
-        await _customFormService.GetFieldByIdAsync(model.Id) is { } field
-            ? await SaveFieldAsync(field, model, continueEditing)
-            : RedirectToAction(nameof(List));
+        return View(ViewPath("FieldEdit"), model);
+    }
 
     [HttpPost]
-    public async Task<IActionResult> FieldDelete(int id)
+    [ParameterBasedOnFormName("save-continue", "continueEditing")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> FieldCreate(CustomFormFieldModel model, bool continueEditing)
     {
-        if (await _customFormService.GetFieldByIdAsync(id) is not { } field)
+        var form = await _customFormService.GetFormByIdAsync(model.CustomFormId);
+        if (form == null)
+            return RedirectToAction(nameof(List));
+
+        return await SaveFieldAsync(new CustomFormField { CustomFormId = form.Id }, model, continueEditing);
+    }
+
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> FieldEdit(int id)
+    {
+        var field = await _customFormService.GetFieldByIdAsync(id);
+        if (field == null)
+            return RedirectToAction(nameof(List));
+
+        var model = await _customFormAdminModelFactory.PrepareCustomFormFieldModelAsync(null, field);
+
+        return View(ViewPath("FieldEdit"), model);
+    }
+
+    [HttpPost]
+    [ParameterBasedOnFormName("save-continue", "continueEditing")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> FieldEdit(CustomFormFieldModel model, bool continueEditing)
+    {
+        var field = await _customFormService.GetFieldByIdAsync(model.Id);
+        if (field == null)
+            return RedirectToAction(nameof(List));
+
+        return await SaveFieldAsync(field, model, continueEditing);
+    }
+
+    [HttpPost]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> FieldDelete(int id)
+    {
+        var field = await _customFormService.GetFieldByIdAsync(id);
+        if (field == null)
             return RedirectToAction(nameof(List));
 
         await _customFormService.DeleteFieldAsync(field);
@@ -290,36 +378,69 @@ public class CustomFormController : BaseAdminController
     #region Field values
 
     [HttpPost]
-    public async Task<IActionResult> FieldValueList(CustomFormFieldValueSearchModel searchModel) =>
-        Json(await _customFormAdminModelFactory.PrepareCustomFormFieldValueListModelAsync(searchModel));
-
-    public async Task<IActionResult> FieldValueCreate(int fieldId) =>
-        await _customFormService.GetFieldByIdAsync(fieldId) is { } field
-            ? View(ViewPath("FieldValueEdit"), await _customFormAdminModelFactory.PrepareCustomFormFieldValueModelAsync(new CustomFormFieldValueModel(), null, field))
-            : RedirectToAction(nameof(List));
-
-    [HttpPost]
-    public async Task<IActionResult> FieldValueCreate(CustomFormFieldValueModel model) =>
-        await _customFormService.GetFieldByIdAsync(model.CustomFormFieldId) is { } field
-            ? await SaveFieldValueAsync(new CustomFormFieldValue(), model, field)
-            : RedirectToAction(nameof(List));
-
-    public async Task<IActionResult> FieldValueEdit(int id) =>
-        await _customFormService.GetFieldValueByIdAsync(id) is { } value
-            ? View(ViewPath("FieldValueEdit"), await _customFormAdminModelFactory.PrepareCustomFormFieldValueModelAsync(null, value,
-                await _customFormService.GetFieldByIdAsync(value.CustomFormFieldId)))
-            : RedirectToAction(nameof(List));
-
-    [HttpPost]
-    public async Task<IActionResult> FieldValueEdit(CustomFormFieldValueModel model) =>
-        await _customFormService.GetFieldValueByIdAsync(model.Id) is { } value
-            ? await SaveFieldValueAsync(value, model, await _customFormService.GetFieldByIdAsync(value.CustomFormFieldId))
-            : RedirectToAction(nameof(List));
-
-    [HttpPost]
-    public async Task<IActionResult> FieldValueDelete(int id)
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> FieldValueList(CustomFormFieldValueSearchModel searchModel)
     {
-        if (await _customFormService.GetFieldValueByIdAsync(id) is not { } value)
+        var model = await _customFormAdminModelFactory.PrepareCustomFormFieldValueListModelAsync(searchModel);
+
+        return Json(model);
+    }
+
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> FieldValueCreate(int fieldId)
+    {
+        var field = await _customFormService.GetFieldByIdAsync(fieldId);
+        if (field == null)
+            return RedirectToAction(nameof(List));
+
+        var model = await _customFormAdminModelFactory.PrepareCustomFormFieldValueModelAsync(new CustomFormFieldValueModel(), null, field);
+
+        return View(ViewPath("FieldValueEdit"), model);
+    }
+
+    [HttpPost]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> FieldValueCreate(CustomFormFieldValueModel model)
+    {
+        var field = await _customFormService.GetFieldByIdAsync(model.CustomFormFieldId);
+        if (field == null)
+            return RedirectToAction(nameof(List));
+
+        return await SaveFieldValueAsync(new CustomFormFieldValue(), model, field);
+    }
+
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> FieldValueEdit(int id)
+    {
+        var value = await _customFormService.GetFieldValueByIdAsync(id);
+        if (value == null)
+            return RedirectToAction(nameof(List));
+
+        var field = await _customFormService.GetFieldByIdAsync(value.CustomFormFieldId);
+        var model = await _customFormAdminModelFactory.PrepareCustomFormFieldValueModelAsync(null, value, field);
+
+        return View(ViewPath("FieldValueEdit"), model);
+    }
+
+    [HttpPost]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> FieldValueEdit(CustomFormFieldValueModel model)
+    {
+        var value = await _customFormService.GetFieldValueByIdAsync(model.Id);
+        if (value == null)
+            return RedirectToAction(nameof(List));
+
+        var field = await _customFormService.GetFieldByIdAsync(value.CustomFormFieldId);
+
+        return await SaveFieldValueAsync(value, model, field);
+    }
+
+    [HttpPost]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> FieldValueDelete(int id)
+    {
+        var value = await _customFormService.GetFieldValueByIdAsync(id);
+        if (value == null)
             return RedirectToAction(nameof(List));
 
         await _customFormService.DeleteFieldValueAsync(value);
@@ -333,36 +454,71 @@ public class CustomFormController : BaseAdminController
     #region Placements
 
     [HttpPost]
-    public async Task<IActionResult> PlacementList(CustomFormPlacementSearchModel searchModel) =>
-        Json(await _customFormAdminModelFactory.PrepareCustomFormPlacementListModelAsync(searchModel));
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> PlacementList(CustomFormPlacementSearchModel searchModel)
+    {
+        var model = await _customFormAdminModelFactory.PrepareCustomFormPlacementListModelAsync(searchModel);
 
-    public async Task<IActionResult> PlacementCreate(int formId) =>
-        await _customFormService.GetFormByIdAsync(formId) is { } form
-            ? View(ViewPath("PlacementEdit"), await _customFormAdminModelFactory.PrepareCustomFormPlacementModelAsync(new CustomFormPlacementModel(), null, form))
-            : RedirectToAction(nameof(List));
+        return Json(model);
+    }
 
-    [HttpPost, ParameterBasedOnFormName("save-continue", "continueEditing")]
-    public async Task<IActionResult> PlacementCreate(CustomFormPlacementModel model, bool continueEditing) =>
-        await _customFormService.GetFormByIdAsync(model.CustomFormId) is { } form
-            ? await SavePlacementAsync(new CustomFormPlacement { CreatedOnUtc = DateTime.UtcNow }, model, form, continueEditing)
-            : RedirectToAction(nameof(List));
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> PlacementCreate(int formId)
+    {
+        var form = await _customFormService.GetFormByIdAsync(formId);
+        if (form == null)
+            return RedirectToAction(nameof(List));
 
-    public async Task<IActionResult> PlacementEdit(int id) =>
-        await _customFormService.GetPlacementByIdAsync(id) is { } placement
-            ? View(ViewPath("PlacementEdit"), await _customFormAdminModelFactory.PrepareCustomFormPlacementModelAsync(null, placement,
-                await _customFormService.GetFormByIdAsync(placement.CustomFormId)))
-            : RedirectToAction(nameof(List));
+        var model = await _customFormAdminModelFactory.PrepareCustomFormPlacementModelAsync(new CustomFormPlacementModel(), null, form);
 
-    [HttpPost, ParameterBasedOnFormName("save-continue", "continueEditing")]
-    public async Task<IActionResult> PlacementEdit(CustomFormPlacementModel model, bool continueEditing) =>
-        await _customFormService.GetPlacementByIdAsync(model.Id) is { } placement
-            ? await SavePlacementAsync(placement, model, await _customFormService.GetFormByIdAsync(placement.CustomFormId), continueEditing)
-            : RedirectToAction(nameof(List));
+        return View(ViewPath("PlacementEdit"), model);
+    }
 
     [HttpPost]
-    public async Task<IActionResult> PlacementDelete(int id)
+    [ParameterBasedOnFormName("save-continue", "continueEditing")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> PlacementCreate(CustomFormPlacementModel model, bool continueEditing)
     {
-        if (await _customFormService.GetPlacementByIdAsync(id) is not { } placement)
+        var form = await _customFormService.GetFormByIdAsync(model.CustomFormId);
+        if (form == null)
+            return RedirectToAction(nameof(List));
+
+        return await SavePlacementAsync(new CustomFormPlacement { CreatedOnUtc = DateTime.UtcNow }, model, form, continueEditing);
+    }
+
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> PlacementEdit(int id)
+    {
+        var placement = await _customFormService.GetPlacementByIdAsync(id);
+        if (placement == null)
+            return RedirectToAction(nameof(List));
+
+        var form = await _customFormService.GetFormByIdAsync(placement.CustomFormId);
+        var model = await _customFormAdminModelFactory.PrepareCustomFormPlacementModelAsync(null, placement, form);
+
+        return View(ViewPath("PlacementEdit"), model);
+    }
+
+    [HttpPost]
+    [ParameterBasedOnFormName("save-continue", "continueEditing")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> PlacementEdit(CustomFormPlacementModel model, bool continueEditing)
+    {
+        var placement = await _customFormService.GetPlacementByIdAsync(model.Id);
+        if (placement == null)
+            return RedirectToAction(nameof(List));
+
+        var form = await _customFormService.GetFormByIdAsync(placement.CustomFormId);
+
+        return await SavePlacementAsync(placement, model, form, continueEditing);
+    }
+
+    [HttpPost]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> PlacementDelete(int id)
+    {
+        var placement = await _customFormService.GetPlacementByIdAsync(id);
+        if (placement == null)
             return RedirectToAction(nameof(List));
 
         await _customFormService.DeletePlacementAsync(placement);
@@ -372,13 +528,20 @@ public class CustomFormController : BaseAdminController
     }
 
     [HttpPost]
-    public async Task<IActionResult> PlacementItemList(CustomFormPlacementItemSearchModel searchModel) =>
-        Json(await _customFormAdminModelFactory.PrepareCustomFormPlacementItemListModelAsync(searchModel));
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> PlacementItemList(CustomFormPlacementItemSearchModel searchModel)
+    {
+        var model = await _customFormAdminModelFactory.PrepareCustomFormPlacementItemListModelAsync(searchModel);
+
+        return Json(model);
+    }
 
     [HttpPost]
-    public async Task<IActionResult> PlacementItemAdd(int placementId, int entityTypeId, int entityId)
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> PlacementItemAdd(int placementId, int entityTypeId, int entityId)
     {
-        if (await _customFormService.GetPlacementByIdAsync(placementId) is not { } placement)
+        var placement = await _customFormService.GetPlacementByIdAsync(placementId);
+        if (placement == null)
             return RedirectToAction(nameof(List));
 
         var entityType = (CustomFormPlacementItemType)entityTypeId;
@@ -392,10 +555,12 @@ public class CustomFormController : BaseAdminController
     }
 
     [HttpPost]
-    public async Task<IActionResult> PlacementItemDelete(int id)
+    [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
+    public virtual async Task<IActionResult> PlacementItemDelete(int id)
     {
         var item = await _customFormService.GetPlacementItemByIdAsync(id);
-        if (await _customFormService.GetPlacementByIdAsync(item?.CustomFormPlacementId ?? 0) is not { } placement)
+        var placement = await _customFormService.GetPlacementByIdAsync(item?.CustomFormPlacementId ?? 0);
+        if (placement == null)
             return RedirectToAction(nameof(List));
 
         await _customFormService.DeletePlacementItemAsync(item);
