@@ -1,5 +1,4 @@
 using System.Net;
-using System.Text.RegularExpressions;
 using MelveVo.Plugin.Misc.CustomForms;
 using Nop.Core.Domain.Logging;
 using Nop.Core.Domain.Messages;
@@ -51,9 +50,9 @@ public class NotificationTests(Host host) : IClassFixture<Host>
         Assert.Equal(count, Logged());
         //the admin ticks "Submit a form" on the activity log page and saves, the other boxes as they were
         var admin = await host.SignInAsync();
-        var ticked = Regex.Matches(await admin.GetStringAsync("/Admin/ActivityLog/List"), "<td>([^<]*)</td><td>[^<]*</td><td><input type=\"checkbox\" name=\"enabled\" value=\"(\\d+)\"( checked)?")
-            .Where(m => m.Groups[3].Success || m.Groups[1].Value == "Submit a form").Select(m => ("enabled", m.Groups[2].Value));
-        Assert.Equal(HttpStatusCode.Redirect, (await Host.SubmitAsync(admin, "/Admin/ActivityLog/List", "/Admin/ActivityLog/Types", [.. ticked])).StatusCode);
+        var ticked = host.Use<IRepository<ActivityLogType>, (string, string)[]>(r =>
+            r.Table.Where(t => t.Enabled || t.SystemKeyword == ActivityLogTypeCustom.Submit).AsEnumerable().Select(t => ("enabled", t.Id.ToString())).ToArray());
+        Assert.Equal(HttpStatusCode.Redirect, (await Host.SubmitAsync(admin, "/Admin/ActivityLog/List", "/Admin/ActivityLog/Types", ticked)).StatusCode);
         await SendFromProductPageAsync(browser, f);
         Assert.Equal(count + 1, Logged());
     }

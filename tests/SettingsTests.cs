@@ -81,10 +81,12 @@ public class SettingsTests(Host host) : IClassFixture<Host>
         var admin = await host.SignInAsync();
         var html = await (await PostAsync(admin, "Configure", ("Enabled", "true"), ("SerialNumber", " ABC-123 "))).Content.ReadAsStringAsync();
         Assert.Equal("ABC-123", host.Use<CustomFormsSettings, string>(s => s.SerialNumber));
+        // what the licence server answered, as the plug-in's licence service reports it
+        Task<string> RefusalAsync(Func<TestDataPlugin, Task> ask) => host.UseAsync<TestDataPlugin, string>(async p => { await ask(p); return System.Net.WebUtility.HtmlEncode(Assert.Single(p.GetErrors())); });
         Assert.DoesNotContain("<b>Registered</b>", html);
-        Assert.Contains("notification Error", html);
+        Assert.Contains(await RefusalAsync(p => p.RefreshRegisterAsync()), html);
         Assert.Equal(System.Net.HttpStatusCode.Redirect, (await admin.GetAsync(Actions + "ExtendTrial")).StatusCode);
-        Assert.Contains("notification Error", await admin.GetStringAsync(Page));
+        Assert.Contains(await RefusalAsync(p => p.RenewTrialPeriodAsync()), await admin.GetStringAsync(Page));
     }
 
     [Fact]
