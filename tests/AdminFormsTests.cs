@@ -4,6 +4,7 @@ using MelveVo.Plugin.Misc.CustomForms;
 using MelveVo.Plugin.Misc.CustomForms.Domain;
 using MelveVo.Plugin.Misc.CustomForms.Services;
 using Nop.Services.Stores;
+using Nop.Web.Framework.Infrastructure;
 
 namespace CustomForms.Tests;
 
@@ -85,6 +86,9 @@ public class AdminFormsTests(Host host) : IClassFixture<Host>
         Assert.Equal(2, (await host.UseAsync<ICustomFormService, IList<CustomFormPlacementItem>>(s => s.GetPlacementItemsAsync(placement))).Count);
         Assert.Equal(new[] { placement }, await GridAsync(admin, $"Edit/{form}", "PlacementList", ("CustomFormId", $"{form}")));
         Assert.Contains("In widget zones: category_details_top", await admin.GetStringAsync($"{A}Edit/{form}"));
+        await PostAsync(admin, $"PlacementEdit/{placement}", null, ("Id", $"{placement}"), ("CustomFormId", $"{form}"), // a zone the list offers is supported
+            ("WidgetZone", PublicWidgetZones.LeftSideColumnAfterCategoryNavigation), ("Published", "true"), ("save-continue", ""));
+        Assert.Contains($"In widget zones: {PublicWidgetZones.LeftSideColumnAfterCategoryNavigation}", await admin.GetStringAsync($"{A}Edit/{form}"));
         await Host.LoggedAsync(admin, ActivityLogTypeCustom.AddPlacement, $"CustomFormPlacement {placement}");
     }
 

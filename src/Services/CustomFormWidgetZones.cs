@@ -117,6 +117,9 @@ public static class CustomFormWidgetZones
             return false;
 
         var zone = widgetZone.Trim();
+        if (IsListedZone(zone))
+            return true;
+
         if (zone.StartsWith("left_side_column_after_", StringComparison.InvariantCultureIgnoreCase) ||
             zone.StartsWith("smartupsells_", StringComparison.InvariantCultureIgnoreCase))
         {
