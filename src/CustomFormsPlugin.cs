@@ -93,14 +93,14 @@ public class CustomFormsPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
         await settingService.SaveSettingAsync(new CustomFormsSettings
         {
             Enabled = true,
-            ImageSquaresPictureSize = 120,
+            ImageSquaresPictureSize = CustomFormsDefaults.DefaultImageSquaresPictureSize,
             ShowMySubmissionsInAccount = true,
             HoneypotEnabled = true,
             MaxSubmissionsPerIpPerHour = 5,
             MaxUploadsPerIpPerHour = 10,
             showDebugInfo = false,
             SerialNumber = string.Empty,
-            Version = 100
+            Version = PluginLog.ReleaseVersion
         });
 
         var widgetSettings = EngineContext.Current.Resolve<WidgetSettings>();
@@ -191,9 +191,9 @@ public class CustomFormsPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
         var settingService = EngineContext.Current.Resolve<ISettingService>();
         var settings = await settingService.LoadSettingAsync<CustomFormsSettings>();
 
-        if (settings.Version < 100)
+        if (settings.Version < PluginLog.ReleaseVersion)
         {
-            settings.Version = 100;
+            settings.Version = PluginLog.ReleaseVersion;
             await settingService.SaveSettingAsync(settings);
         }
 

@@ -5,7 +5,7 @@ namespace MelveVo.Plugin.Misc.CustomForms;
 public class CustomFormsSettings : ISettings
 {
     public bool Enabled { get; set; } = true;
-    public int ImageSquaresPictureSize { get; set; } = 120;
+    public int ImageSquaresPictureSize { get; set; } = CustomFormsDefaults.DefaultImageSquaresPictureSize;
     public bool ShowMySubmissionsInAccount { get; set; } = true;
 
     public bool HoneypotEnabled { get; set; } = true;
@@ -15,7 +15,7 @@ public class CustomFormsSettings : ISettings
     public int MaxUploadsPerIpPerHour { get; set; } = 10;
 
     public string SerialNumber { get; set; } = string.Empty;
-    public int Version { get; set; } = 100;
+    public int Version { get; set; } = PluginLog.ReleaseVersion;
 
     public bool showDebugInfo { get; set; } = false;
 }

@@ -214,8 +214,8 @@ namespace MelveVo.Plugin.Misc.CustomForms.Components
             }
 
             pageContext.PageUrl = _webHelper.GetThisPageUrl(true);
-            if (!string.IsNullOrEmpty(pageContext.PageUrl) && pageContext.PageUrl.Length > 1000)
-                pageContext.PageUrl = pageContext.PageUrl.Substring(0, 1000);
+            if (!string.IsNullOrEmpty(pageContext.PageUrl) && pageContext.PageUrl.Length > CustomFormsDefaults.MaxPageUrlLength)
+                pageContext.PageUrl = pageContext.PageUrl.Substring(0, CustomFormsDefaults.MaxPageUrlLength);
 
             return pageContext;
         }

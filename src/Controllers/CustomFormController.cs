@@ -433,7 +433,7 @@ namespace MelveVo.Plugin.Misc.CustomForms.Controllers
             if (_customFormsSettings.MaxUploadsPerIpPerHour > 0)
             {
                 uploadsCacheKey = _staticCacheManager.PrepareKey(CustomFormsDefaults.UploadsPerIpCacheKey, _webHelper.GetCurrentIpAddress() ?? string.Empty);
-                uploadsCacheKey.CacheTime = 60;
+                uploadsCacheKey.CacheTime = CustomFormsDefaults.UploadsPerIpCacheMinutes;
 
                 uploadsCount = await _staticCacheManager.GetAsync(uploadsCacheKey, () => 0);
                 if (uploadsCount >= _customFormsSettings.MaxUploadsPerIpPerHour)
@@ -484,7 +484,7 @@ namespace MelveVo.Plugin.Misc.CustomForms.Controllers
             }
 
             var maxFileSizeKBytes = !field.ValidationFileMaximumSize.HasValue || field.ValidationFileMaximumSize.Value <= 0
-                ? 10240
+                ? CustomFormsDefaults.DefaultMaxFileSizeKBytes
                 : field.ValidationFileMaximumSize.Value;
 
             if (downloadBinary.Length > maxFileSizeKBytes * 1024L)

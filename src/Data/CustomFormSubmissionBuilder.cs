@@ -15,6 +15,6 @@ public class CustomFormSubmissionBuilder : NopEntityBuilder<CustomFormSubmission
             .WithColumn(nameof(CustomFormSubmission.CustomerPhone)).AsString(100).Nullable()
             .WithColumn(nameof(CustomFormSubmission.CustomerIp)).AsString(45).Nullable()
             .WithColumn(nameof(CustomFormSubmission.WidgetZone)).AsString(100).Nullable()
-            .WithColumn(nameof(CustomFormSubmission.PageUrl)).AsString(1000).Nullable();
+            .WithColumn(nameof(CustomFormSubmission.PageUrl)).AsString(CustomFormsDefaults.MaxPageUrlLength).Nullable();
     }
 }

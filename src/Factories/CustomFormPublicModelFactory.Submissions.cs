@@ -16,7 +16,7 @@ public partial class CustomFormPublicModelFactory
         var submissions = await _customFormService.SearchSubmissionsAsync(
             (await _storeContext.GetCurrentStoreAsync()).Id,
             (await _workContext.GetCurrentCustomerAsync()).Id,
-            0, null, null, null, null, 0, 200);
+            0, null, null, null, null, 0, CustomFormsDefaults.MySubmissionsMaxCount);
 
         foreach (var submission in submissions)
         {

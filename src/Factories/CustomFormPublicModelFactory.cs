@@ -283,7 +283,7 @@ public partial class CustomFormPublicModelFactory : ICustomFormPublicModelFactor
 
             case CustomFormFieldControlType.TextBox:
             case CustomFormFieldControlType.MultilineTextbox:
-                fieldModel.DefaultValue = prefillValue.Length <= 400 ? prefillValue : prefillValue[..400];
+                fieldModel.DefaultValue = prefillValue.Length <= CustomFormsDefaults.MaxPrefillTextLength ? prefillValue : prefillValue[..CustomFormsDefaults.MaxPrefillTextLength];
                 break;
 
             case CustomFormFieldControlType.ColorPicker:
@@ -306,7 +306,7 @@ public partial class CustomFormPublicModelFactory : ICustomFormPublicModelFactor
         model.Fields.Clear();
         bool hasOverrideFields = overrideFieldsXml != null;
         string fieldXml = overrideFieldsXml ?? string.Empty;
-        int imageSquaresSize = _customFormsSettings.ImageSquaresPictureSize > 0 ? _customFormsSettings.ImageSquaresPictureSize : 120;
+        int imageSquaresSize = _customFormsSettings.ImageSquaresPictureSize > 0 ? _customFormsSettings.ImageSquaresPictureSize : CustomFormsDefaults.DefaultImageSquaresPictureSize;
         model.ImageSquaresPictureSize = imageSquaresSize;
 
         var fields = await _customFormService.GetFieldsByFormIdAsync(form.Id);

@@ -78,7 +78,7 @@ public class CustomerNavigationEventConsumer : IConsumer<ModelPreparedEvent<Base
         {
             RouteName = CustomFormsDefaults.MySubmissionsRouteName,
             Title = await _localizationService.GetResourceAsync("Plugins.Melvevo.Misc.CustomForms.Account.Title"),
-            Tab = 731,
+            Tab = CustomFormsDefaults.CustomerNavigationTabId,
             ItemClass = "fal fa-id-card"
         });
     }

@@ -555,7 +555,7 @@ public class CustomFormFieldParser : ICustomFormFieldParser
                 // Set default max lengths based on control type if not specified
                 var effectiveMaxLength = field.ValidationMaxLength.HasValue && field.ValidationMaxLength.Value > 0
                     ? field.ValidationMaxLength.Value
-                    : field.ControlType == CustomFormFieldControlType.MultilineTextbox ? 20000 : 4000;
+                    : field.ControlType == CustomFormFieldControlType.MultilineTextbox ? CustomFormsDefaults.DefaultMultilineTextboxMaxLength : CustomFormsDefaults.DefaultTextBoxMaxLength;
                 maxLength = effectiveMaxLength;
 
                 if (length > maxLength)

@@ -524,7 +524,7 @@ public class CustomFormService : ICustomFormService
         submission.CustomerPhone = Truncate(submission.CustomerPhone, 100);
         submission.CustomerIp = Truncate(submission.CustomerIp, 45);
         submission.WidgetZone = Truncate(submission.WidgetZone, 100);
-        submission.PageUrl = Truncate(submission.PageUrl, 1000);
+        submission.PageUrl = Truncate(submission.PageUrl, CustomFormsDefaults.MaxPageUrlLength);
 
         await _submissionRepository.InsertAsync(submission);
     }

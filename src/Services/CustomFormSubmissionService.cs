@@ -179,8 +179,8 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
                 : string.Empty;
         }
 
-        return safeReferrer.Length > 1000
-            ? safeReferrer[..1000]
+        return safeReferrer.Length > CustomFormsDefaults.MaxPageUrlLength
+            ? safeReferrer[..CustomFormsDefaults.MaxPageUrlLength]
             : safeReferrer;
 
         bool isSameHost(string? url)

@@ -174,7 +174,7 @@ public class CustomFormSettingsController : BaseAdminController
 
         if (settings.ImageSquaresPictureSize <= 0)
         {
-            settings.ImageSquaresPictureSize = 120;
+            settings.ImageSquaresPictureSize = CustomFormsDefaults.DefaultImageSquaresPictureSize;
         }
 
         if (settings.MaxSubmissionsPerIpPerHour < 0)
