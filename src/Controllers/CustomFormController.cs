@@ -438,8 +438,7 @@ namespace MelveVo.Plugin.Misc.CustomForms.Controllers
                 uploadsCount = await _staticCacheManager.GetAsync(uploadsCacheKey, () => 0);
                 if (uploadsCount >= _customFormsSettings.MaxUploadsPerIpPerHour)
                 {
-                    var limitMessage = $"Custom forms file upload limit reached for IP {_webHelper.GetCurrentIpAddress()}: {uploadsCount}";
-                    await LogMessageAsync(limitMessage);
+                    await LogMessageAsync($"Custom forms file upload limit reached for IP {_webHelper.GetCurrentIpAddress()}: {uploadsCount}");
 
                     var limitResult = await _localizationService.GetResourceAsync("MelveVo.CustomForms.FileTooManyUploads");
                     return Json(new { success = false, message = limitResult, downloadGuid = System.Guid.Empty });

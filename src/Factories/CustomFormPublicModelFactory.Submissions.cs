@@ -39,7 +39,7 @@ public partial class CustomFormPublicModelFactory
     {
         ArgumentNullException.ThrowIfNull(submission);
 
-        var model = new MySubmissionDetailsModel
+        return new MySubmissionDetailsModel
         {
             Id = submission.Id,
             FormTitle = string.IsNullOrEmpty(submission.FormTitle) ? submission.FormName : submission.FormTitle,
@@ -47,8 +47,6 @@ public partial class CustomFormPublicModelFactory
             CreatedOn = await _dateTimeHelper.ConvertToUserTimeAsync(submission.CreatedOnUtc, DateTimeKind.Utc),
             DetailsHtml = submission.DetailsHtml
         };
-
-        return model;
     }
 
     #endregion Submitter model

@@ -163,8 +163,7 @@ public class CustomFormFieldFormatter : ICustomFormFieldFormatter
             }
         }
 
-        var formattedFields = stringBuilder.ToString();
-        return formattedFields;
+        return stringBuilder.ToString();
     }
 
     private async Task<string> GetStoreUrlAsync()

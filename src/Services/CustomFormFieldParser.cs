@@ -96,11 +96,9 @@ public class CustomFormFieldParser : ICustomFormFieldParser
 
     protected virtual bool IsValidWebAddress(string text)
     {
-        var hasUrl = Uri.TryCreate(text, UriKind.Absolute, out var uri) &&
-                     (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) &&
-                     !string.IsNullOrEmpty(uri.Host);
-
-        return hasUrl;
+        return Uri.TryCreate(text, UriKind.Absolute, out var uri) &&
+               (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) &&
+               !string.IsNullOrEmpty(uri.Host);
     }
 
     #endregion
@@ -373,8 +371,7 @@ public class CustomFormFieldParser : ICustomFormFieldParser
                     if (StringValues.IsNullOrEmpty(ctrlPostedAttribute))
                         break;
 
-                    var selectedValueId = 0;
-                    if (!int.TryParse(ctrlPostedAttribute.ToString(), out selectedValueId) || selectedValueId <= 0)
+                    if (!int.TryParse(ctrlPostedAttribute.ToString(), out var selectedValueId) || selectedValueId <= 0)
                         break;
 
                     var selectedCustomFormValues = await _customFormService.GetFieldValuesAsync(field.Id);
@@ -395,8 +392,7 @@ public class CustomFormFieldParser : ICustomFormFieldParser
 
                     foreach (var item in cblPostedAttribute.ToString().Split([','], StringSplitOptions.RemoveEmptyEntries))
                     {
-                        var selectedValueId = 0;
-                        if (!int.TryParse(item.Trim(), out selectedValueId))
+                        if (!int.TryParse(item.Trim(), out var selectedValueId))
                             continue;
                         if (selectedValueId <= 0)
                             continue;
@@ -464,7 +460,7 @@ public class CustomFormFieldParser : ICustomFormFieldParser
                     break;
                 case CustomFormFieldControlType.FileUpload:
                 {
-                    if (Guid.TryParse((string)formValues[controlId], out var formFileValue) && formFileValue != Guid.Empty)
+                    if (Guid.TryParse(formValues[controlId], out var formFileValue) && formFileValue != Guid.Empty)
                     {
                         var download = await _downloadService.GetDownloadByGuidAsync(formFileValue);
 
@@ -544,7 +540,6 @@ public class CustomFormFieldParser : ICustomFormFieldParser
             {
                 // Text Box validations
                 var length = string.IsNullOrEmpty(firstValueRaw) ? 0 : firstValueRaw.Length;
-                int maxLength;
 
                 if (field.ValidationMinLength is not null && length > 0 && field.ValidationMinLength.Value > length)
                     warnings.Add(new CustomFormFieldError(controlId, string.Format(await _localizationService
@@ -553,10 +548,9 @@ public class CustomFormFieldParser : ICustomFormFieldParser
 
                 // Max length (Use default if 0 or null for validation purposes)
                 // Set default max lengths based on control type if not specified
-                var effectiveMaxLength = field.ValidationMaxLength.HasValue && field.ValidationMaxLength.Value > 0
+                var maxLength = field.ValidationMaxLength.HasValue && field.ValidationMaxLength.Value > 0
                     ? field.ValidationMaxLength.Value
                     : field.ControlType == CustomFormFieldControlType.MultilineTextbox ? CustomFormsDefaults.DefaultMultilineTextboxMaxLength : CustomFormsDefaults.DefaultTextBoxMaxLength;
-                maxLength = effectiveMaxLength;
 
                 if (length > maxLength)
                     warnings.Add(new CustomFormFieldError(controlId, string.Format(await _localizationService

@@ -129,11 +129,9 @@ public class CustomFormProcessingService : ICustomFormProcessingService
         var date = DateTime.UtcNow;
         var allForms = await GetAllAvailableFormsAsync();
 
-        var result = allForms.Any(form =>
+        return allForms.Any(form =>
         form.Id == formId && (!form.StartDateUtc.HasValue || form.StartDateUtc.Value < date)
         && (!form.EndDateUtc.HasValue || form.EndDateUtc.Value > date));
-
-        return result;
     }
 
     /// <summary>

@@ -202,7 +202,7 @@ public class CustomFormService : ICustomFormService
             await DeleteValuePictureAsync(value);
 
         var urlRecords = await _urlRecordRepository.GetAllAsync(query =>
-            query.Where(u => u.EntityName == "CustomForm" && u.EntityId == (form.Id)), null);
+            query.Where(u => u.EntityName == "CustomForm" && u.EntityId == form.Id), null);
         if (urlRecords.Any())
             await _urlRecordService.DeleteUrlRecordsAsync(urlRecords);
 

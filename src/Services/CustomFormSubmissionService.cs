@@ -118,7 +118,7 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
         _emailAccountSettings = emailAccountSettings;
         _customFormsSettings = customFormsSettings;
         _licenseService = licenseService;
-        this._zendatraLogger = zendatraLogger;
+        _zendatraLogger = zendatraLogger;
     }
 
     #endregion
@@ -231,8 +231,7 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
             if (submissionCount >= _customFormsSettings.MaxSubmissionsPerIpPerHour)
             {
                 await logStepAsync($"Submit blocked: IP={customerIp}, Count={submissionCount}");
-                var ipErrors = result.Errors;
-                ipErrors.Add(new CustomFormFieldError(string.Empty, await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.TooManySubmissions")));
+                result.Errors.Add(new CustomFormFieldError(string.Empty, await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.TooManySubmissions")));
             }
         }
 
@@ -252,8 +251,7 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
         }
         else if (form.NameRequired && string.IsNullOrWhiteSpace(result.CustomerName))
         {
-            var nameErrors = result.Errors;
-            nameErrors.Add(new CustomFormFieldError(CustomFormNames.Name,
+            result.Errors.Add(new CustomFormFieldError(CustomFormNames.Name,
                 await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.NameRequired")));
         }
         
@@ -263,14 +261,12 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
         }
         else if (form.EmailRequired && string.IsNullOrWhiteSpace(result.CustomerEmail))
         {
-            var emailErrors = result.Errors;
-            emailErrors.Add(new CustomFormFieldError(CustomFormNames.Email,
+            result.Errors.Add(new CustomFormFieldError(CustomFormNames.Email,
                 await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.EmailRequired")));
         }
         else if (!string.IsNullOrWhiteSpace(result.CustomerEmail) && !CommonHelper.IsValidEmail(result.CustomerEmail))
         {
-            var emailErrors = result.Errors;
-            emailErrors.Add(new CustomFormFieldError(CustomFormNames.Email,
+            result.Errors.Add(new CustomFormFieldError(CustomFormNames.Email,
                 await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.EmailInvalid")));
         }
         
@@ -280,8 +276,7 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
         }
         else if (form.PhoneRequired && string.IsNullOrWhiteSpace(result.CustomerPhone))
         {
-            var phoneErrors = result.Errors;
-            phoneErrors.Add(new CustomFormFieldError(CustomFormNames.Phone,
+            result.Errors.Add(new CustomFormFieldError(CustomFormNames.Phone,
                 await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.PhoneRequired")));
         }
 
@@ -292,8 +287,7 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
         }
         else if (form.CountryRequired && result.CountryId == 0)
         {
-            var countryErrors = result.Errors;
-            countryErrors.Add(new CustomFormFieldError(CustomFormNames.CountryId,
+            result.Errors.Add(new CustomFormFieldError(CustomFormNames.CountryId,
                 await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.CountryRequired")));
         }
 
@@ -304,15 +298,13 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
         else if (form.StateProvinceRequired && result.StateProvinceId == 0 &&
             result.CountryId > 0 && (await _stateProvinceService.GetStateProvincesByCountryIdAsync(result.CountryId)).Any())
         {
-            var stateProvinceErrors = result.Errors;
-            stateProvinceErrors.Add(new CustomFormFieldError(CustomFormNames.StateProvinceId,
+            result.Errors.Add(new CustomFormFieldError(CustomFormNames.StateProvinceId,
                 await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.StateProvinceRequired")));
         }
 
         if (_captchaSettings.Enabled && form.DisplayCaptcha && !request.CaptchaValid)
         {
-            var captchaErrors = result.Errors;
-            captchaErrors.Add(new CustomFormFieldError("captcha",
+            result.Errors.Add(new CustomFormFieldError("captcha",
                 await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Submission.Errors.CaptchaInvalid")));
         }
 
@@ -332,8 +324,8 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
             formTitle = form.Name;
 
         Product? product = null;
-        var categoryName = (string?)null;
-        var manufacturerName = (string?)null;
+        string? categoryName = null;
+        string? manufacturerName = null;
         var submission = new CustomFormSubmission
         {
             SourceType = request.SourceType
@@ -459,8 +451,8 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
             var currentProtocol = _webHelper.GetCurrentRequestProtocol();
             var languageId = submission.CustomerLanguageId;
             var referrer = $"{formTitle} @ {store.Name}";
-            var productName = (string?)null;
-            var productUrl = (string?)null;
+            string? productName = null;
+            string? productUrl = null;
 
             if (product != null)
             {
@@ -519,9 +511,8 @@ public class CustomFormSubmissionService : ICustomFormSubmissionService
             tokens.Add(new Token(MessageTemplateCustom.TokenCustomerName, submission.CustomerName ?? string.Empty));
             tokens.Add(new Token(MessageTemplateCustom.TokenCustomerEmail, submission.CustomerEmail ?? string.Empty));
             tokens.Add(new Token(MessageTemplateCustom.TokenCustomerPhone, submission.CustomerPhone ?? string.Empty));
-            var thankYouMessages = tokens;
             var thankYouMessage = await _localizationService.GetLocalizedAsync(form, x => x.ThankYouMessage, languageId);
-            thankYouMessages.Add(new Token(MessageTemplateCustom.TokenThankYouMessage, thankYouMessage ?? string.Empty, true));
+            tokens.Add(new Token(MessageTemplateCustom.TokenThankYouMessage, thankYouMessage ?? string.Empty, true));
             tokens.Add(new Token(MessageTemplateCustom.TokenAdminUrl, $"{getStoreLocation(store)}Admin/CustomFormSubmissionAdmin/Edit/{submission.Id}"));
 
             if (form.NotifyStoreOwner)

@@ -368,8 +368,7 @@ public class CustomFormAdminModelFactory : ICustomFormAdminModelFactory
             var conditionFields = await _customFormFieldParser.ParseFieldsAsync(field.ConditionAttributeXml);
             var selectedField = conditionFields.FirstOrDefault();
 
-            var conditionFieldValues = await _customFormFieldParser.ParseFieldValuesAsync(field.ConditionAttributeXml);
-            var selectedFieldValues = conditionFieldValues;
+            var selectedFieldValues = await _customFormFieldParser.ParseFieldValuesAsync(field.ConditionAttributeXml);
 
             var formFields = await _customFormService.GetFieldsByFormIdAsync(field.CustomFormId);
 

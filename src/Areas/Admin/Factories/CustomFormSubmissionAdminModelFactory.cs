@@ -177,9 +177,7 @@ public class CustomFormSubmissionAdminModelFactory(
 
         model.CustomerId = submission.CustomerId;
         var customer = await customerService.GetCustomerByIdAsync(submission.CustomerId);
-        var isGuest = customer == null || !await customerService.IsRegisteredAsync(customer);
-
-        model.IsGuest = isGuest;
+        model.IsGuest = customer == null || !await customerService.IsRegisteredAsync(customer);
         model.CustomerInfo = model.IsGuest
             ? await localizationService.GetResourceAsync("MelveVo.CustomForms.Customer.Guest")
             : customer.Email;
