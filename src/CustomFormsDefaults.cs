@@ -222,11 +222,6 @@ public static class CustomFormsDefaults
     public const string DownloadGuidRouteName = "GetFileUpload";
 
     /// <summary>
-    /// Cache key prefix of all plugin cache entries, removed when the plugin settings are saved
-    /// </summary>
-    public const string MechanismByPrefixForPluginSettingsCacheKeys = CachePrefix;
-
-    /// <summary>
     /// Cache key prefix of the view and style paths resolved for a theme
     /// </summary>
     public const string PublicStylePrefixCacheKey = $"{CachePrefix}themes.path";

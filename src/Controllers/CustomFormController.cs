@@ -476,9 +476,9 @@ namespace MelveVo.Plugin.Misc.CustomForms.Controllers
                 var allowedFileExtensions = field.ValidationFileAllowedExtensions.Split(',', System.StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim().TrimStart('.').ToLowerInvariant()).ToList();
                 if (!allowedFileExtensions.Contains((fileExtension ?? string.Empty).TrimStart('.')))
                 {
-                    string allowedFileExt = await _localizationService.GetResourceAsync("MelveVo.CustomForms.FileAllowedExtension");
-                    var invalidExtensionResult3 = string.Format(allowedFileExt, string.Join(", ", allowedFileExtensions));
-                    return Json(new { success = false, message = invalidExtensionResult3, downloadGuid = System.Guid.Empty });
+                    string allowedExtensionsMessage = await _localizationService.GetResourceAsync("MelveVo.CustomForms.FileAllowedExtension");
+                    var invalidExtensionResult = string.Format(allowedExtensionsMessage, string.Join(", ", allowedFileExtensions));
+                    return Json(new { success = false, message = invalidExtensionResult, downloadGuid = System.Guid.Empty });
                 }
             }
 
@@ -488,9 +488,9 @@ namespace MelveVo.Plugin.Misc.CustomForms.Controllers
 
             if (downloadBinary.Length > maxFileSizeKBytes * 1024L)
             {
-                string maxSizeMes = await _localizationService.GetResourceAsync("MelveVo.CustomForms.FileLargerThanSize");
-                var invalidExtensionResult4 = string.Format(maxSizeMes, maxFileSizeKBytes);
-                return Json(new { success = false, message = invalidExtensionResult4, downloadGuid = System.Guid.Empty });
+                string maxSizeMessage = await _localizationService.GetResourceAsync("MelveVo.CustomForms.FileLargerThanSize");
+                var fileTooLargeResult = string.Format(maxSizeMessage, maxFileSizeKBytes);
+                return Json(new { success = false, message = fileTooLargeResult, downloadGuid = System.Guid.Empty });
             }
 
             var download = new Download

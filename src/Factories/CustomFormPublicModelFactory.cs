@@ -58,7 +58,7 @@ public partial class CustomFormPublicModelFactory : ICustomFormPublicModelFactor
     /// <param name="captchaSettings">Captcha settings.</param>
     /// <param name="securitySettings">Security settings.</param>
     /// <param name="customFormsSettings">Custom forms settings.</param>
-    /// <param name="vsn">Test data plugin.</param>
+    /// <param name="testDataPlugin">Test data plugin.</param>
     public CustomFormPublicModelFactory(
         MelveVo.Plugin.Misc.CustomForms.Services.ICustomFormService customFormService,
         MelveVo.Plugin.Misc.CustomForms.Services.ICustomFormProcessingService customFormProcessingService,
@@ -79,7 +79,7 @@ public partial class CustomFormPublicModelFactory : ICustomFormPublicModelFactor
         CaptchaSettings captchaSettings,
         SecuritySettings securitySettings,
         CustomFormsSettings customFormsSettings,
-        TestDataPlugin vsn)
+        TestDataPlugin testDataPlugin)
     {
         _customFormService = customFormService;
         _customFormProcessingService = customFormProcessingService;
@@ -100,7 +100,7 @@ public partial class CustomFormPublicModelFactory : ICustomFormPublicModelFactor
         _captchaSettings = captchaSettings;
         _securitySettings = securitySettings;
         _customFormsSettings = customFormsSettings;
-        _testDataPlugin = vsn;
+        _testDataPlugin = testDataPlugin;
     }
 
     /// <summary>Gets the instance identifier for a form (or widget) in the current request.</summary>
@@ -112,15 +112,15 @@ public partial class CustomFormPublicModelFactory : ICustomFormPublicModelFactor
     {
         if (!isWidget)
             return $"{a.dav("eXq2qI3qfrpHzev4MwGUMOSzvjrQZG8RZDZR5JkC0n8N8V6rm1p9PsNtTukMLCg4", 40871723180250)}{formId}{a.dav("ckG0HsI2060zDsokv0KmKw==", 13105857192633)}";
-        int num = 1;
+        int instanceNumber = 1;
         System.Collections.Generic.IDictionary<object, object> items = _httpContextAccessor.HttpContext?.Items;
         if (items != null)
         {
-            if (items.TryGetValue(a.dav("FPWNQs6qEmegzGMo1FaaDdpxYVIGX4566X9mjUD0Wr4YL6xz1kuoX4Pa/rE5tga1lkHLjlDby5SKyI2eaWq+1Q==", 11549268543309), out object? value) && value is int num2)
-                num = num2 + 1;
-            items[a.dav("FPWNQs6qEmegzGMo1FaaDdpxYVIGX4566X9mjUD0Wr4YL6xz1kuoX4Pa/rE5tga1lkHLjlDby5SKyI2eaWq+1Q==", 11549268543309)] = num;
+            if (items.TryGetValue(a.dav("FPWNQs6qEmegzGMo1FaaDdpxYVIGX4566X9mjUD0Wr4YL6xz1kuoX4Pa/rE5tga1lkHLjlDby5SKyI2eaWq+1Q==", 11549268543309), out object? value) && value is int lastInstanceNumber)
+                instanceNumber = lastInstanceNumber + 1;
+            items[a.dav("FPWNQs6qEmegzGMo1FaaDdpxYVIGX4566X9mjUD0Wr4YL6xz1kuoX4Pa/rE5tga1lkHLjlDby5SKyI2eaWq+1Q==", 11549268543309)] = instanceNumber;
         }
-        return $"{a.dav("eXq2qI3qfrpHzev4MwGUMOSzvjrQZG8RZDZR5JkC0n8N8V6rm1p9PsNtTukMLCg4", 40871723180250)}{formId}{a.dav("wKTdCiVqto0Rlr/AUCqeRZJ7/YGoZ7do6ZD5PdAp1UU=", 9244036978623)}{placementId}{a.dav("zEvVTlME5rCwEKWwvjGcwc3SL+OVMA69CdiEKnS9jio=", 7779688140596)}{num}";
+        return $"{a.dav("eXq2qI3qfrpHzev4MwGUMOSzvjrQZG8RZDZR5JkC0n8N8V6rm1p9PsNtTukMLCg4", 40871723180250)}{formId}{a.dav("wKTdCiVqto0Rlr/AUCqeRZJ7/YGoZ7do6ZD5PdAp1UU=", 9244036978623)}{placementId}{a.dav("zEvVTlME5rCwEKWwvjGcwc3SL+OVMA69CdiEKnS9jio=", 7779688140596)}{instanceNumber}";
     }
 
     /// <summary>Gets the language code to use for reCAPTCHA hl parameter.</summary>

@@ -20,10 +20,10 @@ namespace MelveVo.Plugin.Misc.CustomForms.Helpers
             var themeContext = EngineContext.Current.Resolve<IThemeContext>();
             string currentThemeName = await themeContext.GetWorkingThemeNameAsync();
 
-            var _staticCacheManager = EngineContext.Current.Resolve<IStaticCacheManager>();
-            var cacheKey = _staticCacheManager.PrepareKeyForDefaultCache(CustomFormsDefaults.ThemesPathCacheKey, currentThemeName, file);
+            var staticCacheManager = EngineContext.Current.Resolve<IStaticCacheManager>();
+            var cacheKey = staticCacheManager.PrepareKeyForDefaultCache(CustomFormsDefaults.ThemesPathCacheKey, currentThemeName, file);
 
-            return await _staticCacheManager.GetAsync(cacheKey, () =>
+            return await staticCacheManager.GetAsync(cacheKey, () =>
             {
                 var fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
                 var overrideFilePath = "Themes/" + currentThemeName + "/Views/" + file;
@@ -54,10 +54,10 @@ namespace MelveVo.Plugin.Misc.CustomForms.Helpers
             var themeContext = EngineContext.Current.Resolve<IThemeContext>();
             string currentThemeName = await themeContext.GetWorkingThemeNameAsync();
 
-            var _staticCacheManager = EngineContext.Current.Resolve<IStaticCacheManager>();
-            var cacheKey = _staticCacheManager.PrepareKeyForDefaultCache(CustomFormsDefaults.ThemesPathCacheKey, currentThemeName, "CSS/" + file);
+            var staticCacheManager = EngineContext.Current.Resolve<IStaticCacheManager>();
+            var cacheKey = staticCacheManager.PrepareKeyForDefaultCache(CustomFormsDefaults.ThemesPathCacheKey, currentThemeName, "CSS/" + file);
 
-            return await _staticCacheManager.GetAsync(cacheKey, () =>
+            return await staticCacheManager.GetAsync(cacheKey, () =>
             {
                 var fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
                 var overrideFilePath = PluginLog.Folder + "Views/Themes/" + currentThemeName + "/CSS/" + file;

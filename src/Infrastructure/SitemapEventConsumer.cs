@@ -47,7 +47,7 @@ public class SitemapEventConsumer : IConsumer<SitemapCreatedEvent>, IConsumer<Mo
 
     #region Utilities
 
-    private async Task<IList<CustomForm>> GetForumsForSitemapAsync()
+    private async Task<IList<CustomForm>> GetFormsForSitemapAsync()
     {
         var result = new List<CustomForm>();
 
@@ -56,18 +56,18 @@ public class SitemapEventConsumer : IConsumer<SitemapCreatedEvent>, IConsumer<Mo
 
         var date = DateTime.UtcNow;
 
-        //get pages
-        var pages = (await _customFormService.GetAllFormsAsync(false, 0, int.MaxValue - 1))
-            //apply default filtering process and order pages
+        //get forms
+        var forms = (await _customFormService.GetAllFormsAsync(false, 0, int.MaxValue - 1))
+            //apply default filtering process and order forms
             .Where(form => form.IncludeInSitemap && !form.SubjectToAcl && (!form.StartDateUtc.HasValue || form.StartDateUtc.Value < date) && (!form.EndDateUtc.HasValue || form.EndDateUtc.Value > date))
             .OrderBy(form => form.DisplayOrder).ThenBy(form => form.Id).ToList();
 
-        //ensure active page URLs exist
-        foreach (var page in pages)
+        //ensure active form URLs exist
+        foreach (var form in forms)
         {
-            var slug = await _urlRecordService.GetActiveSlugAsync(page.Id, nameof(CustomForm), 0);
+            var slug = await _urlRecordService.GetActiveSlugAsync(form.Id, nameof(CustomForm), 0);
             if (!string.IsNullOrEmpty(slug))
-                result.Add(page);
+                result.Add(form);
         }
 
         return result;
@@ -84,9 +84,9 @@ public class SitemapEventConsumer : IConsumer<SitemapCreatedEvent>, IConsumer<Mo
         if (eventMessage?.SitemapUrls is null)
             return;
 
-        foreach (var page in await GetForumsForSitemapAsync())
+        foreach (var form in await GetFormsForSitemapAsync())
         {
-            var url = await _sitemapModelFactory.PrepareLocalizedSitemapUrlAsync(page, page.UpdatedOnUtc, UpdateFrequency.Weekly);
+            var url = await _sitemapModelFactory.PrepareLocalizedSitemapUrlAsync(form, form.UpdatedOnUtc, UpdateFrequency.Weekly);
 
             if (!string.IsNullOrEmpty(url?.Location))
                 eventMessage.SitemapUrls.Add(url);
@@ -103,24 +103,24 @@ public class SitemapEventConsumer : IConsumer<SitemapCreatedEvent>, IConsumer<Mo
         if (eventMessage?.Model is not SitemapModel sitemapModel)
             return;
 
-        var forumsList = await GetForumsForSitemapAsync();
-        if (!forumsList.Any())
+        var forms = await GetFormsForSitemapAsync();
+        if (!forms.Any())
             return;
 
-        var forumGroupTitle = await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Button.Submit");
+        var formGroupTitle = await _localizationService.GetResourceAsync("Plugins.MelveVo.CustomForms.Button.Submit");
 
         //add links to custom form pages
-        foreach (var page in forumsList)
+        foreach (var form in forms)
         {
-            var action = await _customFormProcessingService.GetFormPageUrlAsync(page);
-            if (string.IsNullOrEmpty(action))
+            var url = await _customFormProcessingService.GetFormPageUrlAsync(form);
+            if (string.IsNullOrEmpty(url))
                 continue;
 
             sitemapModel.Items.Add(new SitemapModel.SitemapItemModel
             {
-                GroupTitle = forumGroupTitle,
-                Name = await _localizationService.GetLocalizedAsync(page, page => page.PageTitle),
-                Url = action
+                GroupTitle = formGroupTitle,
+                Name = await _localizationService.GetLocalizedAsync(form, x => x.PageTitle),
+                Url = url
             });
         }
     }

@@ -68,16 +68,16 @@ public class CustomFormFieldParser : ICustomFormFieldParser
             var xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(fieldsXml);
 
-            var nodeList1 = xmlDoc.SelectNodes($@"/{XML_ROOT_ELEMENT_NAME}/{XML_FIELD_ELEMENT_NAME}");
-            if (nodeList1 == null)
+            var fieldNodes = xmlDoc.SelectNodes($@"/{XML_ROOT_ELEMENT_NAME}/{XML_FIELD_ELEMENT_NAME}");
+            if (fieldNodes == null)
                 return ids;
 
-            foreach (XmlNode node1 in nodeList1)
+            foreach (XmlNode fieldNode in fieldNodes)
             {
                 //field ID
-                if (node1.Attributes?[XML_FIELD_ID_ATTRIBUTE_NAME] != null)
+                if (fieldNode.Attributes?[XML_FIELD_ID_ATTRIBUTE_NAME] != null)
                 {
-                    var idStr = node1.Attributes[XML_FIELD_ID_ATTRIBUTE_NAME]!.InnerText.Trim();
+                    var idStr = fieldNode.Attributes[XML_FIELD_ID_ATTRIBUTE_NAME]!.InnerText.Trim();
                     if (int.TryParse(idStr, out var id))
                     {
                         ids.Add(id);
@@ -117,11 +117,11 @@ public class CustomFormFieldParser : ICustomFormFieldParser
             return result;
 
         var ids = ParseFieldIds(fieldsXml);
-        foreach (var id1 in ids)
+        foreach (var id in ids)
         {
-            var attribute = await _customFormService.GetFieldByIdAsync(id1);
-            if (attribute != null)
-                result.Add(attribute);
+            var field = await _customFormService.GetFieldByIdAsync(id);
+            if (field != null)
+                result.Add(field);
         }
 
         return result;
@@ -180,24 +180,24 @@ public class CustomFormFieldParser : ICustomFormFieldParser
             var xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(fieldsXml);
 
-            var nodeList1 = xmlDoc.SelectNodes($@"/{XML_ROOT_ELEMENT_NAME}/{XML_FIELD_ELEMENT_NAME}");
-            if (nodeList1 == null)
+            var fieldNodes = xmlDoc.SelectNodes($@"/{XML_ROOT_ELEMENT_NAME}/{XML_FIELD_ELEMENT_NAME}");
+            if (fieldNodes == null)
                 return Task.FromResult(values);
 
-            foreach (XmlNode node1 in nodeList1)
+            foreach (XmlNode fieldNode in fieldNodes)
             {
-                var idAttribute = node1.Attributes?[XML_FIELD_ID_ATTRIBUTE_NAME];
+                var idAttribute = fieldNode.Attributes?[XML_FIELD_ID_ATTRIBUTE_NAME];
                 var idStr = idAttribute?.InnerText.Trim();
                 if (string.IsNullOrEmpty(idStr) || !int.TryParse(idStr, out var id) || id != fieldId)
                     continue;
 
-                var nodeList2 = node1.SelectNodes(XML_VALUE_ELEMENT_NAME);
-                if (nodeList2 == null)
+                var valueNodes = fieldNode.SelectNodes(XML_VALUE_ELEMENT_NAME);
+                if (valueNodes == null)
                     continue;
 
-                foreach (XmlNode node2 in nodeList2)
+                foreach (XmlNode valueNode in valueNodes)
                 {
-                    var value = node2.InnerText.Trim();
+                    var value = valueNode.InnerText.Trim();
                     values.Add(value);
                 }
             }
@@ -227,8 +227,8 @@ public class CustomFormFieldParser : ICustomFormFieldParser
             var xmlDoc = new XmlDocument();
             if (string.IsNullOrEmpty(fieldsXml))
             {
-                var element1 = xmlDoc.CreateElement(XML_ROOT_ELEMENT_NAME);
-                xmlDoc.AppendChild(element1);
+                var newRootElement = xmlDoc.CreateElement(XML_ROOT_ELEMENT_NAME);
+                xmlDoc.AppendChild(newRootElement);
             }
             else
             {
@@ -239,14 +239,14 @@ public class CustomFormFieldParser : ICustomFormFieldParser
             XmlElement? fieldElement = null;
 
             //find existing
-            var nodeList1 = xmlDoc.SelectNodes($@"/{XML_ROOT_ELEMENT_NAME}/{XML_FIELD_ELEMENT_NAME}");
-            if (nodeList1 != null)
-                foreach (XmlNode node1 in nodeList1)
+            var fieldNodes = xmlDoc.SelectNodes($@"/{XML_ROOT_ELEMENT_NAME}/{XML_FIELD_ELEMENT_NAME}");
+            if (fieldNodes != null)
+                foreach (XmlNode fieldNode in fieldNodes)
                 {
-                    if (node1.Attributes?[XML_FIELD_ID_ATTRIBUTE_NAME] == null)
+                    if (fieldNode.Attributes?[XML_FIELD_ID_ATTRIBUTE_NAME] == null)
                         continue;
 
-                    var idAttribute = node1.Attributes[XML_FIELD_ID_ATTRIBUTE_NAME];
+                    var idAttribute = fieldNode.Attributes[XML_FIELD_ID_ATTRIBUTE_NAME];
                     var idStr = idAttribute?.InnerText.Trim();
                     if (string.IsNullOrEmpty(idStr))
                         continue;
@@ -257,7 +257,7 @@ public class CustomFormFieldParser : ICustomFormFieldParser
                     if (id != field.Id)
                         continue;
 
-                    fieldElement = (XmlElement)node1;
+                    fieldElement = (XmlElement)fieldNode;
                     break;
                 }
 
@@ -308,14 +308,14 @@ public class CustomFormFieldParser : ICustomFormFieldParser
 
             var rootElement = (XmlElement)xmlDoc.SelectSingleNode(XML_ROOT_ELEMENT_NAME);
 
-            var nodeList1 = xmlDoc.SelectNodes($@"/{XML_ROOT_ELEMENT_NAME}/{XML_FIELD_ELEMENT_NAME}");
-            if (nodeList1 != null)
-                foreach (XmlNode node1 in nodeList1)
+            var fieldNodes = xmlDoc.SelectNodes($@"/{XML_ROOT_ELEMENT_NAME}/{XML_FIELD_ELEMENT_NAME}");
+            if (fieldNodes != null)
+                foreach (XmlNode fieldNode in fieldNodes)
                 {
-                    if (node1.Attributes?[XML_FIELD_ID_ATTRIBUTE_NAME] == null)
+                    if (fieldNode.Attributes?[XML_FIELD_ID_ATTRIBUTE_NAME] == null)
                         continue;
 
-                    var idAttribute = node1.Attributes[XML_FIELD_ID_ATTRIBUTE_NAME];
+                    var idAttribute = fieldNode.Attributes[XML_FIELD_ID_ATTRIBUTE_NAME];
                     var idStr = idAttribute?.InnerText.Trim();
                     if (string.IsNullOrEmpty(idStr))
                         continue;
@@ -326,7 +326,7 @@ public class CustomFormFieldParser : ICustomFormFieldParser
                     if (id != field.Id)
                         continue;
 
-                    rootElement.RemoveChild(node1);
+                    rootElement.RemoveChild(fieldNode);
                     break;
                 }
 
@@ -628,11 +628,11 @@ public class CustomFormFieldParser : ICustomFormFieldParser
 
         //compare each selected field (we do not need to compare all values)
         var allFound = true;
-        foreach (var item1 in valuesThatShouldBeSelected)
+        foreach (var requiredValue in valuesThatShouldBeSelected)
         {
             var found = false;
-            foreach (var item2 in selectedFieldValues)
-                if (item1 == item2)
+            foreach (var selectedValue in selectedFieldValues)
+                if (requiredValue == selectedValue)
                     found = true;
 
             if (!found)

@@ -26,7 +26,7 @@ using System.Text;
 namespace MelveVo.Plugin.Misc.CustomForms.Services;
 
 /// <summary>
-/// Represents CustomFormSubmission_Class implementation.
+/// Represents the custom form submission service
 /// </summary>
 public class CustomFormSubmissionService : ICustomFormSubmissionService
 {

@@ -78,7 +78,7 @@ public class CustomFormSettingsController : BaseAdminController
         }
     }
 
-    private static string View (string name)
+    private static string ViewPath(string name)
     {
         return "~/Plugins/" + CustomFormsDefaults.SystemName + "/Views/CustomFormSettings/" + name + ".cshtml";
     }
@@ -157,7 +157,7 @@ public class CustomFormSettingsController : BaseAdminController
 
         await AddResourcesAboutLicenceAsync();
 
-        return View(View("SettingsView"), model);
+        return View(ViewPath("SettingsView"), model);
     }
 
     [HttpPost]
@@ -192,7 +192,7 @@ public class CustomFormSettingsController : BaseAdminController
         await _settingService.SaveSettingAsync(settings);
 
         await _staticCacheManager.RemoveAsync(NopSettingsDefaults.SettingsAllAsDictionaryCacheKey);
-        await _staticCacheManager.RemoveByPrefixAsync(CustomFormsDefaults.MechanismByPrefixForPluginSettingsCacheKeys);
+        await _staticCacheManager.RemoveByPrefixAsync(CustomFormsDefaults.CachePrefix);
 
         await _registerPlugin.RefreshRegisterAsync();
 
