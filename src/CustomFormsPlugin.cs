@@ -100,7 +100,7 @@ public class CustomFormsPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
             MaxUploadsPerIpPerHour = 10,
             showDebugInfo = false,
             SerialNumber = string.Empty,
-            Version = PluginLog.ReleaseVersion
+            Version = PluginInfo.ReleaseVersion
         });
 
         var widgetSettings = EngineContext.Current.Resolve<WidgetSettings>();
@@ -191,9 +191,9 @@ public class CustomFormsPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
         var settingService = EngineContext.Current.Resolve<ISettingService>();
         var settings = await settingService.LoadSettingAsync<CustomFormsSettings>();
 
-        if (settings.Version < PluginLog.ReleaseVersion)
+        if (settings.Version < PluginInfo.ReleaseVersion)
         {
-            settings.Version = PluginLog.ReleaseVersion;
+            settings.Version = PluginInfo.ReleaseVersion;
             await settingService.SaveSettingAsync(settings);
         }
 

@@ -15,7 +15,7 @@ public class CustomFormsSettings : ISettings
     public int MaxUploadsPerIpPerHour { get; set; } = 10;
 
     public string SerialNumber { get; set; } = string.Empty;
-    public int Version { get; set; } = PluginLog.ReleaseVersion;
+    public int Version { get; set; } = PluginInfo.ReleaseVersion;
 
     public bool showDebugInfo { get; set; } = false;
 }

@@ -25,7 +25,7 @@ public class SystemWarningCreatedEventConsumer : IConsumer<SystemWarningCreatedE
         eventMessage.SystemWarnings.Add(new SystemWarningModel
         {
             Level = SystemWarningLevel.Warning,
-            Text = $"{PluginLog.SystemName} — {warning}", // prepend plugin name for context
+            Text = $"{PluginInfo.SystemName} — {warning}", // prepend plugin name for context
             DontEncode = true
         });
     }

@@ -32,10 +32,10 @@ namespace MelveVo.Plugin.Misc.CustomForms.Helpers
                     overrideFilePath = "Views/" + file;
                     if (!fileProvider.FileExists(fileProvider.MapPath(overrideFilePath)))
                     {
-                        overrideFilePath = PluginLog.Folder + "Views/Themes/" + currentThemeName + "/" + file;
+                        overrideFilePath = PluginInfo.Folder + "Views/Themes/" + currentThemeName + "/" + file;
                         if (!fileProvider.FileExists(fileProvider.MapPath(overrideFilePath)))
                         {
-                            overrideFilePath = PluginLog.Folder + "Views/" + file;
+                            overrideFilePath = PluginInfo.Folder + "Views/" + file;
                         }
                     }
                 }
@@ -60,10 +60,10 @@ namespace MelveVo.Plugin.Misc.CustomForms.Helpers
             return await staticCacheManager.GetAsync(cacheKey, () =>
             {
                 var fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
-                var overrideFilePath = PluginLog.Folder + "Views/Themes/" + currentThemeName + "/CSS/" + file;
+                var overrideFilePath = PluginInfo.Folder + "Views/Themes/" + currentThemeName + "/CSS/" + file;
                 if (!fileProvider.FileExists(fileProvider.MapPath(overrideFilePath)))
                 {
-                    overrideFilePath = PluginLog.Folder + file;
+                    overrideFilePath = PluginInfo.Folder + file;
                 }
 
                 return overrideFilePath;

@@ -2,7 +2,7 @@ using System;
 
 namespace MelveVo.Plugin.Misc.CustomForms;
 
-public static class PluginLog
+public static class PluginInfo
 {
     public static string SystemName => StringVault.Get("", 58591);
     public static string SystemName2 => StringVault.Get("", 62282);
